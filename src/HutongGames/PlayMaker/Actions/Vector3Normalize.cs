@@ -1,0 +1,37 @@
+using UnityEngine;
+
+namespace HutongGames.PlayMaker.Actions
+{
+	[ActionCategory(ActionCategory.Vector3)]
+	[Tooltip("Normalizes a Vector3 Variable.")]
+	public class Vector3Normalize : FsmStateAction
+	{
+		[RequiredField]
+		[UIHint(UIHint.Variable)]
+		public FsmVector3 vector3Variable;
+		public bool everyFrame;
+
+		public override void Reset()
+		{
+			vector3Variable = null;
+			everyFrame = false;
+		}
+
+		public override void OnEnter()
+		{
+			// A zero vector stays zero. With everyFrame the value is renormalized each frame after
+			// other writers change it.
+			vector3Variable.Value = vector3Variable.Value.normalized;
+
+			if (!everyFrame)
+			{
+				Finish();
+			}
+		}
+
+		public override void OnUpdate()
+		{
+			vector3Variable.Value = vector3Variable.Value.normalized;
+		}
+	}
+}
