@@ -1,4 +1,3 @@
-using DarkTonic.MasterAudio;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -202,10 +201,10 @@ public class Adventure : AdventurePath
 				// the text and in ticketsCount must stay equal.
 				if(Singleton<Toolbox>.Shared.User.hasContentSubscription == false)
 				{
-					Singleton<Toolbox>.Shared.User.AddPlayTicket(10, save: false); //user cannot purchase anything yet
+					Singleton<Toolbox>.Shared.User.AddPlayTicket(10, withGUIUpdate: false); //user cannot purchase anything yet
 					ShopReward.ShowShopReward(PurchaseManager.ProductId.pluszle_ticket_pack_1, //magic number the ticket pack contains 10 tickets
 					                          "popup_shop_tickets_item".Localized(10.ToString()), //10 tickets
-					                          save: null, ticketsCount: 10, completion: () => {
+					                          text: null, amount: 10, callback: () => {
 					                          	PlayMakerFSM.BroadcastEvent("PlayTicketsUpdate");
 					                          	PlayMakerFSM.BroadcastEvent("PlayTicketsAdded");
 					                          	GameObject pointTarget = GameObject.Find("AdventureScreen").transform.FindChildren("TicketsButton")[0].Find("Info Point").gameObject;

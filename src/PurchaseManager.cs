@@ -5,7 +5,6 @@ using UnityEngine.Purchasing;
 using UnityEngine;
 using UnityEngine.Purchasing.Security;
 using SimpleJSON;
-using BayatGames.SaveGameFree;
 
 public class PurchaseManager : MonoBehaviour, IStoreListener
 {

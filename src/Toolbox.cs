@@ -3,12 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using HutongGames.PlayMaker;
-using Security;
 using SimpleJSON;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SocialPlatforms;
 using Object = UnityEngine.Object;
 
 public class Toolbox : Singleton<Toolbox>

@@ -21,7 +21,7 @@ public static class Util
         alert.Set(aTitle, aBody, aButtonNames, aButtonCallbacks, () => { if (aCloseCallback != null) aCloseCallback(); });
     }
 
-    public static string GetFormattedTime(int timeInMs, bool includeMilliseconds)
+    public static string GetFormattedTime(int timeInMs, bool includeMilliseconds = false)
     {
         TimeSpan time = TimeSpan.FromSeconds(timeInMs / 1000f);
         if (includeMilliseconds) {
