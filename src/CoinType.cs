@@ -1,0 +1,10 @@
+public enum CoinType
+{
+    Normal,
+    Assist,
+    Premium,
+    MasterNoAssist,
+    GoldNormal,
+    GoldOutline,
+    GoldPlusOutline
+}

@@ -1,0 +1,10 @@
+public enum Difficulty
+{
+    Demo,
+    One,
+    Two,
+    Three,
+    Four,
+    Five,
+    Six
+}
