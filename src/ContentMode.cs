@@ -1,0 +1,5 @@
+public enum ContentMode
+{
+	Tutorial,
+	Premium
+}
