@@ -97,6 +97,12 @@ public static class Extensions
         return output;
     }
 
+    public static T GetOrAddComponent<T>(this Component c) where T : Component
+    {
+        T found = c.GetComponent<T>();
+        return found != null ? found : c.gameObject.AddComponent<T>();
+    }
+
     public static string GetNameForEvent(this Difficulty d)
     {
         return d.ToString().ToLower();

@@ -1,0 +1,7 @@
+public enum ContentSubscriptionState
+{
+	None,
+	ClientVerified,
+	ServerVerified,
+	Unsubscribed
+}
