@@ -24,16 +24,17 @@ namespace GoogleMobileAds.Api
 
 	public static class MobileAds
 	{
-		public static void Initialize(string appId) => Console.WriteLine("[ad] ads initialized for app " + appId);
+		public static void Initialize(string appId) => UnityEngine.Engine.Print("[ad] ads initialized for app " + appId);
 		public static void SetiOSAppPauseOnBackground(bool pause) { }
 		public static void SetApplicationMuted(bool muted) { }
 	}
 
 	public class RewardBasedVideoAd
 	{
-		public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
+		public static RewardBasedVideoAd Instance { get; private set; } = new RewardBasedVideoAd();
 		// What a shown video rewards (Type "Ticket"); the host or a test may change it.
 		public static double RewardAmount { get; set; } = 1;
+		static RewardBasedVideoAd() { UnityEngine.Engine.Resetting += () => { Instance = new RewardBasedVideoAd(); RewardAmount = 1; }; }
 		bool theLoaded;
 #pragma warning disable 67
 		public event EventHandler<EventArgs> OnAdLoaded, OnAdStarted, OnAdClosed, OnAdLeavingApplication;
@@ -44,7 +45,7 @@ namespace GoogleMobileAds.Api
 		public void LoadAd(AdRequest request, string adUnitId)
 		{
 			theLoaded = true;
-			Console.WriteLine("[ad] video loaded for ad unit " + adUnitId);
+			UnityEngine.Engine.Print("[ad] video loaded for ad unit " + adUnitId);
 			OnAdLoaded?.Invoke(this, EventArgs.Empty);
 		}
 
@@ -54,11 +55,11 @@ namespace GoogleMobileAds.Api
 		{
 			if (!theLoaded) return;
 			theLoaded = false;
-			Console.WriteLine("[ad] video playing");
+			UnityEngine.Engine.Print("[ad] video playing");
 			OnAdStarted?.Invoke(this, EventArgs.Empty);
-			Console.WriteLine("[ad] reward: " + RewardAmount + " Ticket");
+			UnityEngine.Engine.Print("[ad] reward: " + RewardAmount + " Ticket");
 			OnAdRewarded?.Invoke(this, new Reward { Type = "Ticket", Amount = RewardAmount });
-			Console.WriteLine("[ad] video closed");
+			UnityEngine.Engine.Print("[ad] video closed");
 			OnAdClosed?.Invoke(this, EventArgs.Empty);
 		}
 	}

@@ -100,6 +100,7 @@ namespace UnityEngine.Purchasing
 	public static class StoreStandIn
 	{
 		public static Func<Product, string> PayingStore;
+		static StoreStandIn() { Engine.Resetting += () => PayingStore = null; }
 		public static string Receipt(string productId, string transactionId, int state = 0) =>
 			"{\"Store\":\"GooglePlay\",\"TransactionID\":" + System.Text.Json.JsonSerializer.Serialize(transactionId)
 			+ ",\"productId\":" + System.Text.Json.JsonSerializer.Serialize(productId) + ",\"state\":" + state + "}";
@@ -111,7 +112,7 @@ namespace UnityEngine.Purchasing
 		{
 			var products = builder.theProducts.Select(d => new Product(d, d.type == ProductType.Subscription
 				? new ProductMetadata("€ 4,99", 4.99m, "EUR") : new ProductMetadata("€ 1,99", 1.99m, "EUR"))).ToArray();
-			Console.WriteLine("[store] " + products.Length + " products listed");
+			Engine.Print("[store] " + products.Length + " products listed");
 			listener.OnInitialized(new Store(listener, new ProductCollection(products)), new Store(listener, null));
 		}
 	}
@@ -125,7 +126,7 @@ namespace UnityEngine.Purchasing
 
 		public void RestoreTransactions(Action<bool> callback)
 		{
-			Console.WriteLine("[store] nothing to restore");
+			Engine.Print("[store] nothing to restore");
 			callback(false);
 		}
 
@@ -135,7 +136,7 @@ namespace UnityEngine.Purchasing
 			if (receipt == null)
 			{
 				var reason = StoreStandIn.PayingStore == null ? PurchaseFailureReason.PurchasingUnavailable : PurchaseFailureReason.UserCancelled;
-				Console.WriteLine("[store] purchase of " + product.definition.id + " failed: " + reason);
+				Engine.Print("[store] purchase of " + product.definition.id + " failed: " + reason);
 				theListener.OnPurchaseFailed(product, reason);
 				return;
 			}
@@ -143,7 +144,7 @@ namespace UnityEngine.Purchasing
 			catch (IAPSecurityException) { product.transactionID = null; }
 			product.receipt = receipt;
 			product.hasReceipt = true;
-			Console.WriteLine("[store] paid " + product.metadata.localizedPriceString + " for " + product.definition.id);
+			Engine.Print("[store] paid " + product.metadata.localizedPriceString + " for " + product.definition.id);
 			theListener.ProcessPurchase(new PurchaseEventArgs(product));
 		}
 	}
