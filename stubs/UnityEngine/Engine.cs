@@ -11,6 +11,7 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> roots = new List<GameObject>();
+        public static IReadOnlyList<GameObject> Roots { get { return roots; } }
         static readonly List<Routine> theRoutines = new List<Routine>();
         static readonly List<(MonoBehaviour owner, string method, float due)> theInvokes = new List<(MonoBehaviour, string, float)>();
         static readonly List<Object> theDestroyQueue = new List<Object>();

@@ -12,17 +12,18 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         // Calls set up in the editor (a layout): a target component and its method's name.
-        internal readonly List<(Component target, string method)> persistent = new List<(Component, string)>();
+        internal readonly List<(Component target, string method, string arg)> persistent = new List<(Component, string, string)>();
         protected readonly List<Delegate> theListeners = new List<Delegate>();
 
         public void RemoveAllListeners() { theListeners.Clear(); }
 
-        public void AddPersistentCall(Component target, string method) { persistent.Add((target, method)); }
+        // arg: the call's fixed string argument, or null to pass on the event's own.
+        public void AddPersistentCall(Component target, string method, string arg = null) { persistent.Add((target, method, arg)); }
 
         protected IEnumerable<T> Raise<T>(object arg)
         {
-            foreach (var (target, method) in persistent.ToList())
-                if (target != null) Engine.Call(target, method, arg);
+            foreach (var (target, method, fixedArg) in persistent.ToList())
+                if (target != null) Engine.Call(target, method, fixedArg ?? arg);
             return theListeners.OfType<T>().ToList();
         }
     }

@@ -14,7 +14,7 @@ namespace UnityEngine
     // A layout object: {"name", "active", "tag", "layer", "pos", "scale", "rot", "rect": {"size", "pivot", "min", "max"},
     // "c": {"ComponentType": {"field": value}}, "children": [...]}. A field naming an object gives its path from the
     // layout's root (a scene's path starts with a root's name; "" is a prefab's root), "res:Name" names a resource, and
-    // an event's calls are "path:Component.Method".
+    // an event's calls are "path:Component.Method" or "path:Component.Method(fixed string argument)".
     public static class Layout
     {
         static readonly Dictionary<string, Type> theTypes = new Dictionary<string, Type>();
@@ -123,10 +123,12 @@ namespace UnityEngine
                 var ev = (UnityEventBase)(current ?? Activator.CreateInstance(type));
                 foreach (string call in value.AsArray())
                 {
-                    var parts = call.Split(':');
-                    int dot = parts[1].LastIndexOf('.');
+                    var parts = call.Split(new[] { ':' }, 2);
+                    var method = parts[1].Split('(');
+                    int dot = method[0].LastIndexOf('.');
                     var target = FindPath(parts[0], root, sceneRoots) ?? throw new ArgumentException("layout: no object " + parts[0]);
-                    ev.AddPersistentCall(target.GetComponent(ComponentType(parts[1].Substring(0, dot))), parts[1].Substring(dot + 1));
+                    ev.AddPersistentCall(target.GetComponent(ComponentType(method[0].Substring(0, dot))), method[0].Substring(dot + 1),
+                        method.Length > 1 ? method[1].TrimEnd(')') : null);
                 }
                 return ev;
             }
@@ -233,7 +235,7 @@ namespace UnityEngine
                 case Object o: return map.TryGetValue(o, out var mapped) ? mapped : o;
                 case UnityEventBase e:
                     var ev = (UnityEventBase)Activator.CreateInstance(e.GetType());
-                    foreach (var (target, method) in e.persistent) ev.AddPersistentCall((Component)Map(target, map), method);
+                    foreach (var (target, method, arg) in e.persistent) ev.AddPersistentCall((Component)Map(target, map), method, arg);
                     return ev;
                 case Array a:
                     var array = (Array)a.Clone();
