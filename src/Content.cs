@@ -65,8 +65,8 @@ public class Content
 	}
 
 	/// <summary>
-	/// Keeps the difficulty's best record. The first finish of the highest unlocked level unlocks the next one and
-	/// asks the map to focus it, or after the last level, to go on to the next world.
+	/// Keeps the difficulty's best record. A finish of the highest unlocked level unlocks the next one and asks the
+	/// map to focus it; the first finish of the last level asks the map to go on to the next world.
 	/// </summary>
 	public void SetLevelRecord(int levelId, Difficulty difficulty, bool assistModeUsed, int playTimeInMs, int hintsUsed, int sumActiveUsed, int sumTotalsUsed, int movesMade, int cellExcludesUsed, int lineExcludesUsed)
 	{
@@ -77,7 +77,7 @@ public class Content
 			PlayerPrefs.SetString(PlayerPrefsKeys.GetLevelResultKey(id, levelId), Util.JSONToString(record.ToJSON()));
 		}
 
-		if (firstFinish && levelId == highestLevel)
+		if (levelId == highestLevel)
 		{
 			TempData tempData = Singleton<Toolbox>.Shared.TempData;
 			if (levelId + 1 < theLevels.Count)
@@ -85,7 +85,7 @@ public class Content
 				PlayerPrefs.SetInt(PlayerPrefsKeys.GetContentProgressKey(id), levelId + 1);
 				tempData.focusLevel = new FocusLevelInfo(levelId + 1, FocusLevelInfo.Type.Locked);
 			}
-			else
+			else if (firstFinish)
 			{
 				tempData.finishedCurrentWorld = true;
 			}
