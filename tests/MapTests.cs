@@ -37,6 +37,10 @@ public class MapTests
 		Assert.That(GameObject.Find("Tutorial(Clone)"), Is.Not.Null);
 		Assert.That(Printed("[fsm] " + level1 + ": Unlock") && Printed("[fsm] " + level2 + ": Lock"));
 		Assert.That(GameObject.Find("Level15").GetComponentInChildren<TMPro.TextMeshPro>().text, Is.EqualTo("15"));
+		var path = Object.FindObjectOfType<Adventure>().pathPoints;
+		Assert.That(path.Count, Is.EqualTo(1 + 4 * 14));
+		Assert.That(path[3], Is.EqualTo(new Vector3(3, 0.5f)), "Level2 is reached from below");
+		Assert.That(path[4], Is.EqualTo(GameObject.Find("Level2").transform.position));
 
 		Host.Tap(PathOf("Level1"));
 		Assert.That(Popup, Is.Not.Null);
