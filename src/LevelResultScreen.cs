@@ -107,7 +107,7 @@ public class LevelResultScreen : MonoBehaviour {
     public void ShowContinue() {
         string infoText = null;
 
-        if (Singleton<Toolbox>.Shared.ContentManager.Active.isFreeContent) {
+        if (Singleton<Toolbox>.Shared.ContentManager.Active.isFreeContent && Singleton<Toolbox>.Shared.TempData.selectedLevel is LevelPropertiesMain) {
             int levelId = ((LevelPropertiesMain)Singleton<Toolbox>.Shared.TempData.selectedLevel).levelId;
             if (levelId == 9) {
                 infoText = "tutorial_higher_diff_available";

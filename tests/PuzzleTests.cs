@@ -34,7 +34,7 @@ public class PuzzleTests
         Shared.TempData.selectedLevel = level;
         Shared.User.PrepareLevel();
         Boards = level.boardData.ToList();
-        Host.Run(2);
+        Host.Run(2.5f);
         return Game();
     }
 
@@ -154,7 +154,7 @@ public class PuzzleTests
         Touch(At(game, 1, 0));
         ClassicAssert.IsTrue(At(game, 1, 0).isIdle);
         Solve(game, Boards[0]);
-        Host.Run(2);
+        Host.Run(3);
         ClassicAssert.AreEqual("o.", Text(game, "Interface/Level Progression"));
         ClassicAssert.AreEqual("8", At(game, 3, 0, "TargetCell").label.text);
         Host.Run(1);
@@ -263,9 +263,9 @@ public class PuzzleTests
         var game = Play(new LevelPropertiesTimeAttack());
         ClassicAssert.AreEqual(5, Boards.Count);
         Solve(game, Boards[0]);
-        Host.Run(2);
+        Host.Run(3);
         Solve(game, Boards[1]);
-        Host.Run(2);
+        Host.Run(3);
         ClassicAssert.AreEqual("oo..", Text(game, "Interface/Level Progression"));
         Host.Run(60);
         ClassicAssert.AreEqual("00:00", Text(game, "Interface/TimerLabel"));
@@ -291,7 +291,7 @@ public class PuzzleTests
         for (var i = 0; i < 3; i++)
         {
             Solve(game, Boards[i]);
-            Host.Run(12.5f);
+            Host.Run(13);
         }
         var info = Result(game, "GameResultMemoryInfo");
         ClassicAssert.AreEqual("1", info.Find("Hints").GetComponent<TMP_Text>().text);
