@@ -15,8 +15,6 @@ public class Cell : MonoBehaviour
         Inactive    // excluded
     }
 
-    private static readonly Color[] StateColors = { Color.white, new Color(1f, 0.75f, 0.3f), new Color(0.55f, 0.55f, 0.6f) };
-
     public TextMeshPro label;
 
     public UnityEvent FadeOutEvent = new UnityEvent();
@@ -161,9 +159,9 @@ public class Cell : MonoBehaviour
         label.gameObject.SetActive(true);
     }
 
-    // Selected cells are coloured, excluded ones grey; a target turns green when its line is solved
+    // The look of each state (a locked target shows its line solved)
     private void Refresh()
     {
-        GetComponent<SpriteRenderer>().color = isTarget && theLockedFlag ? new Color(0.5f, 0.9f, 0.5f) : StateColors[(int)theState];
+        GetComponent<Animator>().Play(activeStateName);
     }
 }
