@@ -38,6 +38,9 @@ public class PlayMakerFSM : MonoBehaviour
         EventSent?.Invoke(null, eventName);
     }
 
+    // A graph enters its start state when the FSM starts.
+    void Start() { EventSent?.Invoke(this, "START"); }
+
     // Plays an action as a state does: OnEnter now, then OnUpdate each frame until it calls Finish.
     public void RunAction(FsmStateAction action)
     {

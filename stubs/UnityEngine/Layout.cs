@@ -7,14 +7,16 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using UnityEngine.Events;
 
 namespace UnityEngine
 {
     // A layout object: {"name", "active", "tag", "layer", "pos", "scale", "rot", "rect": {"size", "pivot", "min", "max"},
-    // "c": {"ComponentType": {"field": value}}, "children": [...]}. A field naming an object gives its path from the
-    // layout's root (a scene's path starts with a root's name; "" is a prefab's root), "res:Name" names a resource, and
-    // an event's calls are "path:Component.Method" or "path:Component.Method(fixed string argument)".
+    // "c": {"ComponentType": {"field": value}}, "children": [...]}; a field name may hold '*' to match by pattern.
+    // A field naming an object gives its path from the layout's root (a scene's path starts with a root's name; "" is a
+    // prefab's root), "res:Name" names a resource, and an event's calls are "path:Component.Method" or
+    // "path:Component.Method(fixed string argument)".
     public static class Layout
     {
         static readonly Dictionary<string, Type> theTypes = new Dictionary<string, Type>();
@@ -77,11 +79,23 @@ namespace UnityEngine
         static Type ComponentType(string name)
         {
             if (theTypes.TryGetValue(name, out var t)) return t;
-            t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
-                .Where(x => (x.Name == name || x.FullName == name) && typeof(Component).IsAssignableFrom(x))
-                .OrderBy(x => x.Namespace == null ? 0 : 1).FirstOrDefault();
+            t = FindType(name);
+            if (t == null)
+            {
+                // the game's scripts may not be loaded yet: load the assemblies beside the program
+                foreach (var dll in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                    try { Assembly.LoadFrom(dll); } catch (BadImageFormatException) { }
+                t = FindType(name);
+            }
             if (t == null) throw new ArgumentException("layout: no component type " + name);
             return theTypes[name] = t;
+        }
+
+        static Type FindType(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
+                .Where(x => (x.Name == name || x.FullName == name) && typeof(Component).IsAssignableFrom(x))
+                .OrderBy(x => x.Namespace == null ? 0 : 1).FirstOrDefault();
         }
 
         static void SetMember(object target, string name, JsonNode value, GameObject root, List<GameObject> sceneRoots)
@@ -89,7 +103,9 @@ namespace UnityEngine
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (var t = target.GetType(); t != null; t = t.BaseType)
             {
-                var f = t.GetField(name, flags | BindingFlags.DeclaredOnly);
+                // a name with '*' matches the field whose name fits the pattern
+                var f = name.Contains('*') ? t.GetFields(flags | BindingFlags.DeclaredOnly).FirstOrDefault(x => Regex.IsMatch(x.Name, "^" + name.Replace("*", ".*") + "$"))
+                    : t.GetField(name, flags | BindingFlags.DeclaredOnly);
                 if (f != null) { f.SetValue(target, Convert(f.FieldType, value, root, sceneRoots, f.GetValue(target))); return; }
                 var p = t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
                 if (p != null && p.CanWrite) { p.SetValue(target, Convert(p.PropertyType, value, root, sceneRoots, p.GetValue(target))); return; }
