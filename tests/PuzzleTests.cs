@@ -26,9 +26,10 @@ public class PuzzleTests
         return new LevelPropertiesMain("test", 11, new Dictionary<Difficulty, JSONNode> { { Difficulty.One, data } });
     }
 
-    // What the level-select and the graph do: choose, prepare, and instantiate the game on "LevelLoaded".
+    // What the level-select and the graph do: choose, prepare, and instantiate the game on "LevelLoaded" (the map's tip closed).
     static GameObject Play(LevelPropertiesBase level, bool assist = false)
     {
+        InfoText.HideAll();
         Shared.TempData.selectedDiff = Difficulty.One;
         Shared.TempData.assistMode = assist;
         Shared.TempData.selectedLevel = level;
