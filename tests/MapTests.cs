@@ -42,6 +42,8 @@ public class MapTests
 		Assert.That(path[3], Is.EqualTo(new Vector3(3, 0.5f)), "Level2 is reached from below");
 		Assert.That(path[4], Is.EqualTo(GameObject.Find("Level2").transform.position));
 
+		Host.Tap(PathOf("Level2"));
+		Assert.That(Popup, Is.Null, "a locked level does not open");
 		Host.Tap(PathOf("Level1"));
 		Assert.That(Popup, Is.Not.Null);
 		Assert.That(((LevelPropertiesMain)Shared.TempData.selectedLevel).levelId, Is.EqualTo(0));
@@ -105,6 +107,7 @@ public class MapTests
 		Host.Tap(coins + "3/button");
 		Host.Tap(Engine.PathOf(Popup) + "/Difficulty/Assist");
 		Host.Run(0.1f);
+		Assert.That(Engine.Output.Count(l => l == "[fsm] broadcast LevelSelect"), Is.EqualTo(1), "the popup's taps do not reach the map");
 		var levelSelect = Popup.GetComponent<LevelSelect>();
 		Assert.That(levelSelect.costForCurrentSelection, Is.EqualTo(2));
 		Assert.That(Host.Find(Engine.PathOf(Popup) + "/Details/Selection").transform.position.x, Is.EqualTo(Host.Find(coins + "3").transform.position.x));
