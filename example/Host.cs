@@ -17,12 +17,25 @@ public static class Host
     public static void Boot(string prefsFolder = null)
     {
         Engine.Reset();
+        ForgetStatics();
         PlayerPrefs.Folder = prefsFolder ?? Path.Combine(Path.GetTempPath(), "game-prefs-" + Guid.NewGuid().ToString("N"));
         Engine.ScenesFolder = Path.Combine(AppContext.BaseDirectory, "Scenes");
         Graphs.Register();
         Engine.LoadScene("Boot");
         for (int i = 0; i < 1000 && GameObject.Find("Adventure") == null; i++) Engine.Step(FrameTime);
         Run(1);
+    }
+
+    // A boot is a new start of the app: what the game keeps in static fields goes with the old one.
+    static void ForgetStatics()
+    {
+        foreach (var type in typeof(Toolbox).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (f.IsInitOnly || f.IsLiteral || f.FieldType.IsValueType || f.FieldType == typeof(string) || f.FieldType.IsArray) continue;
+                if (f.GetValue(null) is System.Collections.IList list) list.Clear();
+                else f.SetValue(null, null);
+            }
     }
 
     public static void Run(float seconds)
@@ -78,7 +91,7 @@ public static class Host
 
     static bool UnderCanvas(Transform t) { return t != null && (t.GetComponent<Canvas>() != null || UnderCanvas(t.parent)); }
 
-    // A tap goes through Input as a touch; a UI button gets its click and a toggle flips, as the event system does.
+    // A tap goes through Input as a touch; a UI button gets its click (as it is pressed) and a toggle flips.
     public static void Tap(string path) { Press(Find(path), 0); }
     public static void LongPress(string path) { Press(Find(path), 0.7f); }
 
@@ -89,10 +102,11 @@ public static class Host
         var toggle = go.GetComponent<Toggle>();
         if (button == null && toggle == null) { Touch(point, hold); return; }
         Input.SetTouch(point, TouchPhase.Began);
-        Engine.Step(FrameTime);
-        Input.SetTouch(point, TouchPhase.Ended);
         if (button != null && button.interactable && button.enabled) button.onClick.Invoke();
         if (toggle != null && toggle.interactable) toggle.isOn = !toggle.isOn;
+        Engine.Step(FrameTime);
+        for (float t = 0; t < hold; t += FrameTime) Engine.Step(FrameTime);
+        Input.SetTouch(point, TouchPhase.Ended);
         Engine.Step(FrameTime);
     }
 
@@ -194,7 +208,7 @@ public static class Host
             case "resume": Resume(); break;
             case "escape": Input.PressKey(KeyCode.Escape); Engine.Step(FrameTime); break;
             case "dump": Console.Write(rest == "" ? string.Concat(Engine.Roots.Select(r => Dump(r.name))) : Dump(rest)); break;
-            case "daily": Graphs.StartDailyGame(rest); break;
+            case "daily": Graphs.StartDailyGame(rest); Run(2); break;
             default: Console.WriteLine("commands: tap <path|x,y>, press <path>, swipe <x,y> <x,y>, call <path> <Component.Method> [args], "
                 + "action <path> <Action> [field=value], show|hide <path>, broadcast <event>, wait <s>, pause, resume, escape, dump [path], daily timeattack|memory, quit"); break;
         }
