@@ -21,6 +21,7 @@ public static class Host
         PlayerPrefs.Folder = prefsFolder ?? Path.Combine(Path.GetTempPath(), "game-prefs-" + Guid.NewGuid().ToString("N"));
         Engine.ScenesFolder = Path.Combine(AppContext.BaseDirectory, "Scenes");
         Graphs.Register();
+        GameServer.Server.SignSecret = Settings.DataSignSecret;
         Engine.LoadScene("Boot");
         for (int i = 0; i < 1000 && GameObject.Find("Adventure") == null; i++) Engine.Step(FrameTime);
         Run(1);
