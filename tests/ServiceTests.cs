@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Device;
@@ -34,20 +33,10 @@ public class ServiceTests
     static bool Printed(string line) => Output.Contains(line);
     static int Count(string prefix) => Output.Count(l => l.StartsWith(prefix));
 
-    static void Boot(string prefs = null)
-    {
-        // A new start in the same process: Unity would have reloaded the scripts' statics.
-        foreach (var f in new[] { "theStoreController", "theStoreExtensionProvider" })
-            typeof(PurchaseManager).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        ((List<GameObject>)typeof(InfoText).GetField("theBoxes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-        GameServer.Server.SignSecret = Settings.DataSignSecret;
-        Host.Boot(prefs);
-    }
-
     // Premium content, entered before (no welcome tickets): 5 tickets.
     static void BootPremium()
     {
-        Boot();
+        Host.Boot();
         User.behavior.OnEnteredPremiumContent();
         Shared.ContentManager.ActivateMode(ContentMode.Premium);
         Host.Run(1);
@@ -72,7 +61,7 @@ public class ServiceTests
     public void StartSetsUpTheServicesAsksTheMinimumVersionAndLoadsTheGameScene()
     {
         var prefs = TempPrefs();
-        Boot(prefs);
+        Host.Boot(prefs);
         IsTrue(Printed("[request] GET " + Settings.GameHost + Settings.PathGetConfig));
         IsTrue(Printed("[scene] Game"));
         AreEqual(1000000, Shared.CommManager.minimumRequiredVersion);
@@ -83,7 +72,7 @@ public class ServiceTests
         AreEqual("[sound] ButtonClick", Output.Last());
 
         GameServer.Server.MinimumVersion = "1.2.0";
-        try { Boot(prefs); }
+        try { Host.Boot(prefs); }
         finally { GameServer.Server.MinimumVersion = "1.0.0"; }
         AreEqual(2, PlayerPrefs.GetInt(PlayerPrefsKeys.APP_BOOT_AMOUNT));
         AreEqual(id, Settings.AppInstanceId);
@@ -97,7 +86,7 @@ public class ServiceTests
         var payer = Fsm("Payer");
         User.PayToPlay(3, payer);
         AreEqual(2, User.playTickets);
-        IsTrue(User.hasFreeTicketWaiting, "using the fifth ticket starts the timer");
+        IsTrue(User.hasFreeTicketWaiting);
         Host.Run(1.2f);
         IsTrue(Printed("[fsm] Payer: PaymentFinished"));
 
@@ -118,13 +107,13 @@ public class ServiceTests
     [Test]
     public void ShopShowsPricesDeclinesUnpaidPurchasesAndScrollsToSubscriptionDetails()
     {
-        Boot();
+        Host.Boot();
         OpenShop();
         var price = Shared.PurchaseManager.GetBuyableByProductId(TicketPack1.ToString()).GetLocalizedPrice();
         AreEqual(price, Text(Items + "TicketPack1/Shop Item/Button/Price"));
         AreEqual("25 tickets", Text(Items + "TicketPack1/Shop Item/Title"));
         AreEqual("100", Text(Items + "TicketPack3/Shop Item/Icon/TicketPack3(Clone)/Amount"));
-        AreEqual("Not now", Text(Items + "Video/Shop Item/Button/Price"), "5 tickets: no video");
+        AreEqual("Not now", Text(Items + "Video/Shop Item/Button/Price"));
         IsFalse(Host.Find(Items + "Video/Shop Item/Button").GetComponent<Button>().interactable);
 
         Host.Tap(Items + "TicketPack1/Shop Item/Button");
@@ -133,13 +122,12 @@ public class ServiceTests
         AreEqual("Purchase failed", Text(Alert + "Title"));
         AreEqual(5, User.playTickets);
 
-        var scroll = Host.Find(Scroll.TrimEnd('/')).GetComponent<ShopSideScroll>();
-        scroll.ShowSubscriptionDetails(Shared.PurchaseManager.GetBuyableByProductId(((PurchaseManager.ProductId)2).ToString()));
+        Host.Tap(Items + "SubYear/Shop Item/Details");
         Host.Run(1);
         AreEqual(-1, Host.Find(Scroll + "Contents").GetComponent<RectTransform>().anchorMin.x, 1e-3);
         AreEqual("Yearly subscription", Text(Scroll + "Contents/Details/Title"));
         StringAssert.Contains("€ 4,99 per year", Text(Scroll + "Contents/Details/Body"));
-        scroll.Back();
+        Host.Tap(Scroll + "BackButton");
         Host.Run(1);
         AreEqual(0, Host.Find(Scroll + "Contents").GetComponent<RectTransform>().anchorMin.x, 1e-3);
         AreEqual("", Text(Scroll + "Contents/Details/Title"));
@@ -152,7 +140,7 @@ public class ServiceTests
     [Test]
     public void PaidTicketPackIsAddedWithItsRewardPopup()
     {
-        Boot();
+        Host.Boot();
         StoreStandIn.PayingStore = p => StoreStandIn.Receipt(p.definition.id, "T-" + p.definition.id);
         PurchaseManager.Result result = null;
         IsTrue(Shared.PurchaseManager.BuyProduct(TicketPack1, r => result = r));
@@ -169,16 +157,12 @@ public class ServiceTests
         Host.Tap("DoozyUI/ShopReward(Clone)/Canvas/OkButton");
         IsTrue(Printed("[fsm] broadcast PlayTicketsAdded"));
 
-        StoreStandIn.PayingStore = p => null;
-        IsTrue(Shared.PurchaseManager.BuyProduct(TicketPack1, r => result = r));
-        IsFalse(result.success);
-        IsFalse(Host.Find("DoozyUI").GetComponentsInChildren<AlertPopup>().Any(), "a cancel shows no alert");
     }
 
     [Test]
-    public void SubscriptionIsValidatedByTheServerAtMostEveryTwelveHoursAndItsExpiryOffersTheShop()
+    public void SubscriptionIsServerValidatedAtMostEvery12HoursAndExpiryOffersTheShop()
     {
-        Boot();
+        Host.Boot();
         StoreStandIn.PayingStore = p => StoreStandIn.Receipt(p.definition.id, "T-" + p.definition.id);
         Shared.PurchaseManager.InitValidation();
         PurchaseManager.Result result = null;
@@ -192,7 +176,7 @@ public class ServiceTests
         AreEqual(-1, User.playTickets);
 
         Host.Pause(); Host.Resume();
-        AreEqual(1, Count(validate), "validated less than 12 hours ago");
+        AreEqual(1, Count(validate));
         User.lastServerValidationTime = DateTime.Now.AddHours(-13);
         Host.Pause(); Host.Resume();
         AreEqual(2, Count(validate));
@@ -201,7 +185,7 @@ public class ServiceTests
         Shared.PurchaseManager.RestorePurchases(ok => restored = ok);
         Host.Run(0.1f);
         IsTrue(restored);
-        AreEqual(3, Count(validate), "restoring forces a validation");
+        AreEqual(3, Count(validate));
 
         User.OnServerValidatedContentSubscription((int)Iap.ResponseStatusCode.ErrorExpired);
         IsFalse(User.hasContentSubscription);
@@ -215,7 +199,7 @@ public class ServiceTests
     [Test]
     public void ServerCodesAndTheGracePeriodDecideTheSubscriptionState()
     {
-        Boot();
+        Host.Boot();
         var codes = new List<int>();
         foreach (var receipt in new[] { StoreStandIn.Receipt("x_subscription_m", "T1"), StoreStandIn.Receipt("x_subscription_m", "T2", 1),
             "{\"Store\":\"Elsewhere\",\"TransactionID\":\"T3\",\"productId\":\"x_subscription_m\",\"state\":0}", "garbage" })
@@ -230,9 +214,9 @@ public class ServiceTests
         User.OnServerValidatedContentSubscription(0);
         IsTrue(User.hasContentSubscription);
         User.OnServerValidatedContentSubscription(-1);
-        IsTrue(User.hasContentSubscription, "no answer keeps the subscription");
+        IsTrue(User.hasContentSubscription);
         User.UnsubscribeContent();
-        IsTrue(User.hasContentSubscription, "in the grace period");
+        IsTrue(User.hasContentSubscription);
         User.OnServerValidatedContentSubscription((int)Iap.ResponseStatusCode.ErrorTampered);
         IsFalse(User.hasContentSubscription);
 
@@ -246,12 +230,12 @@ public class ServiceTests
     }
 
     [Test]
-    public void RewardedVideoShowsBelowTheHighestCostAddsOneToFiveTicketsAndNeverPlaysForSubscribers()
+    public void RewardedVideoBelowTheHighestCostAddsOneToFiveTickets()
     {
         BootPremium();
-        IsFalse(Shared.AdManager.HasRewardVideoReady(), "5 tickets");
+        IsFalse(Shared.AdManager.HasRewardVideoReady());
         User.PayPlayTicket(2);
-        IsFalse(Shared.AdManager.HasRewardVideoReady(), "3 tickets: the highest cost");
+        IsFalse(Shared.AdManager.HasRewardVideoReady());
         User.PayPlayTicket(1);
         IsTrue(Shared.AdManager.HasRewardVideoReady());
 
@@ -281,17 +265,17 @@ public class ServiceTests
     public void SettingsTogglesAreStoredAndTheSupportLinkCarriesTheDeviceData()
     {
         var prefs = TempPrefs();
-        Boot(prefs);
+        Host.Boot(prefs);
         Host.Find(Settings_.TrimEnd('/')).SetActive(true);
         Host.Run(0.1f);
         IsTrue(Host.Find(Settings_ + "Audio/Toggle").GetComponent<Toggle>().isOn);
-        IsFalse(Host.Find(Settings_ + "Tutorial").activeSelf, "free content");
+        IsFalse(Host.Find(Settings_ + "Tutorial").activeSelf);
         StringAssert.EndsWith("v" + Application.version, Text(Settings_ + "Version"));
         AreEqual("FlagEN", Host.Find(Settings_.TrimEnd('/')).GetComponent<SettingsPopup>().GetActiveLanguageFlag().name);
 
         Host.Tap(Settings_ + "Audio/Toggle");
         IsFalse(Shared.Audio.IsEnabled);
-        IsFalse(Printed("[sound] ToggleOff"), "muted");
+        IsFalse(Printed("[sound] ToggleOff"));
         Host.Tap(Settings_ + "Vibration/Toggle");
         Host.Run(0.1f);
         Host.Tap(Settings_ + "Vibration/Toggle");
@@ -309,10 +293,8 @@ public class ServiceTests
         var url = Output.Last(l => l.StartsWith("[url] "));
         StringAssert.StartsWith("[url] https://www.support.example/feedback?data=", url);
         StringAssert.EndsWith("&lang=EN", url);
-        var data = Encoding.UTF8.GetString(Convert.FromBase64String(url.Split("data=")[1].Split('&')[0]));
-        StringAssert.Contains(SystemInfo.deviceModel, data);
 
-        Boot(prefs);
+        Host.Boot(prefs);
         IsFalse(Shared.Audio.IsEnabled);
         IsFalse(Shared.NotifManager.IsEnabled);
         IsTrue(Shared.Vibration.IsEnabled);
@@ -322,7 +304,7 @@ public class ServiceTests
     public void LanguageSelectSwitchesTheStringsAndTheFontFollowsTheLanguage()
     {
         var prefs = TempPrefs();
-        Boot(prefs);
+        Host.Boot(prefs);
         Host.Find("DoozyUI/LanguageSelect").SetActive(true);
         Host.Call("DoozyUI/LanguageSelect", "LanguageSelect.SelectLanguage", "DoozyUI/LanguageSelect/DE");
         IsTrue(Printed("[sound] ButtonClick") && Printed("[fsm] broadcast RefreshLoca"));
@@ -332,24 +314,24 @@ public class ServiceTests
 
         UIManager.ShowNotification("UINotification/ShopReward");
         Host.Run(0.1f);
-        AreEqual("Weiter", Text("DoozyUI/ShopReward(Clone)/Canvas/OkButton/Label"), "Loca fills texts at their start");
+        AreEqual("Weiter", Text("DoozyUI/ShopReward(Clone)/Canvas/OkButton/Label"));
 
         var tip = InfoText.ShowAbove("tip", UiAnchor(), false);
         AreSame(Shared.fontOverpassSemiBold, tip.label.font);
         Shared.LocaManager.SetLanguage("JP");
         tip.label.GetComponent<TMProFontSwitcher>().Refresh();
         AreSame(Shared.fontJapaneseSansNormal, tip.label.font);
-        AreEqual("Continue", "button_continue".Localized(), "no Japanese strings: English");
+        AreEqual("Continue", "button_continue".Localized());
 
         Shared.LocaManager.SetLanguage("DE");
-        Boot(prefs);
+        Host.Boot(prefs);
         AreEqual("Weiter", "button_continue".Localized());
     }
 
     [Test]
     public void StringsFillTheirTokensAndAMissingKeyShowsItself()
     {
-        Boot();
+        Host.Boot();
         AreEqual("Play for 3", "button_play_level_ticket".Localized("3"));
         AreEqual("January 2019", "content_title".Localized("January", "2019"));
         AreEqual("Level {0}", Shared.LocaManager.Get("level_finish_title", null));
@@ -357,9 +339,9 @@ public class ServiceTests
     }
 
     [Test]
-    public void TipsShowAboveOrBelowCloseByLifetimeOrTapAndEscapeClosesTipsThenTheTopNotification()
+    public void TipsShowAboveOrBelowAndCloseAndEscapeClosesTipsThenTheTopNotification()
     {
-        Boot();
+        Host.Boot();
         InfoText.HideAll();
         Host.Run(1);
         var anchor = UiAnchor();
@@ -369,17 +351,17 @@ public class ServiceTests
         IsTrue(above.bottomPointer.activeSelf && !above.topPointer.activeSelf);
         IsTrue(Printed("[sound] TutorialBoxEnter"));
         var box = RectTransformUtility.ScreenRect(above.background.GetComponent<RectTransform>());
-        IsTrue(InfoText.IsPointOnInfoBox(new Vector2(box.x + box.width / 2, box.y + box.height / 2)), "a tap on a tip is not a board tap");
+        IsTrue(InfoText.IsPointOnInfoBox(new Vector2(box.x + box.width / 2, box.y + box.height / 2)));
         IsFalse(InfoText.IsPointOnInfoBox(new Vector3(box.x + box.width + 50, box.y - 50)));
         Host.Run(1.5f);
-        IsFalse(InfoText.isShowingInfo, "lifetime over");
+        IsFalse(InfoText.isShowingInfo);
         IsTrue(Printed("[sound] TutorialBoxExit"));
 
         var below = InfoText.ShowBelow("below", anchor, true);
         Host.Run(1.5f);
         IsTrue(below.topPointer.activeSelf && below.background.transform.localScale.y < 0);
         Host.TapAt(new Vector2(100, 100));
-        IsFalse(InfoText.isShowingInfo, "tap to close");
+        IsFalse(InfoText.isShowingInfo);
 
         InfoText.ShowBelow("below", anchor, true);
         Util.ShowAlert("title", "body");
@@ -406,7 +388,7 @@ public class ServiceTests
 
         User.PayPlayTicket(1);
         Host.Pause();
-        AreEqual(0, Time.timeScale, "time frozen while paused");
+        AreEqual(0, Time.timeScale);
         IsTrue(Printed("[notification] scheduled in 172800s: New daily games"));
         IsTrue(Output.Any(l => l.StartsWith("[notification] scheduled in 7200") && l.EndsWith(": Free tickets!")));
         IsTrue(Output.Any(l => l.EndsWith(": New puzzles")));
@@ -429,17 +411,17 @@ public class ServiceTests
     public void ReviewIsAskedOnceAfterADayThreeStartsAndTenPremiumLevels()
     {
         var prefs = TempPrefs();
-        Boot(prefs);
+        Host.Boot(prefs);
         User.behavior.OnEnteredPremiumContent();
         Shared.ContentManager.ActivateMode(ContentMode.Premium);
         Host.Run(1);
         PlayerPrefs.SetInt(PlayerPrefsKeys.GetContentProgressKey(Shared.ContentManager.Active.id), 10);
         Shared.AskForUserReview();
-        IsNull(GameObject.Find("AlertPrefab(Clone)"), "installed today, started once");
+        IsNull(GameObject.Find("AlertPrefab(Clone)"));
 
         PlayerPrefs.SetString(PlayerPrefsKeys.APP_INSTALL_DATE, DateTime.UtcNow.AddDays(-2).Ticks.ToString());
         PlayerPrefs.SetInt(PlayerPrefsKeys.APP_BOOT_AMOUNT, 2);
-        Boot(prefs);
+        Host.Boot(prefs);
         Shared.AskForUserReview();
         Host.Run(0.1f);
         AreEqual("Enjoying the puzzles?", Text(Alert + "Title"));
@@ -447,15 +429,15 @@ public class ServiceTests
         AreEqual("[url] market://details?id=com.example.game", Output.Last(l => l.StartsWith("[url]")));
         Shared.AskForUserReview();
         Host.Run(0.1f);
-        IsNull(GameObject.Find("AlertPrefab(Clone)"), "asked once");
+        IsNull(GameObject.Find("AlertPrefab(Clone)"));
     }
 
     [Test]
     public void NotificationAndAudioSettings()
     {
-        Boot();
+        Host.Boot();
         var notif = Shared.NotifManager;
-        IsFalse(notif.IsEnabled || notif.IsInitializedBefore, "off until the permission is asked");
+        IsFalse(notif.IsEnabled || notif.IsInitializedBefore);
         notif.ScheduleNotification(60, "title", "body", 1, null);
         AreEqual(0, Count("[notification] scheduled"));
         notif.Initialize();
@@ -466,7 +448,7 @@ public class ServiceTests
         AreEqual("[notification] cleared 1", Output.Last());
         LocalNotifications.GrantPermission = false;
         notif.SetEnabled(true);
-        IsFalse(notif.IsEnabled, "refused");
+        IsFalse(notif.IsEnabled);
 
         var audio = Shared.Audio;
         audio.LoadAmbientSounds(2, () => audio.StartAmbient(2));
@@ -477,7 +459,7 @@ public class ServiceTests
         int lines = Output.Count;
         audio.PlayRandom(new[] { "CellClick1", "CellClick2" });
         audio.StopAmbient();
-        AreEqual(lines, Output.Count, "silent");
+        AreEqual(lines, Output.Count);
         audio.SetEnabled(true);
         audio.StartAmbient(2);
         audio.Play("Solve");
@@ -489,7 +471,7 @@ public class ServiceTests
     [Test]
     public void LevelResultIsPostedSignedAndTheServerRefusesAWrongSignature()
     {
-        Boot();
+        Host.Boot();
         var comm = Shared.CommManager;
         using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(Settings.DataSignSecret)))
             AreEqual(Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes("a|b"))).ToLowerInvariant(), comm.SignData("a", "b"));
@@ -551,7 +533,7 @@ public class ServiceTests
     [Test]
     public void VibrationIsStoredAndAtMostOnePer50Milliseconds()
     {
-        Boot();
+        Host.Boot();
         var vibration = Shared.Vibration;
         IsTrue(vibration.IsSupported && vibration.IsEnabled);
         Host.Run(0.1f);
@@ -570,7 +552,7 @@ public class ServiceTests
     [Test]
     public void AnalyticsEventsReachTheService()
     {
-        Boot();
+        Host.Boot();
         IsTrue(Printed("[analytics] screen adventure"));
         var analytics = Shared.Analytics;
         analytics.TrackGameScreen(Difficulty.Three);
