@@ -23,19 +23,30 @@ public static class Graphs
     {
         switch (evt)
         {
-            case "LevelSelect": Open("LevelSelect"); BlockMap(true); break;
+            case "LevelSelect": Open("LevelSelect"); break;
             case "LevelLoaded": StartLevel(); break;
             case "GameLoaded": ScreenElement("LoadingScreen")?.Hide(); break;
             case "HideInitialLoader": ScreenElement("InitialLoader")?.Hide(); break;
             case "PlayTicketsUpdate": ShowTickets(); break;
-            case "RefreshLoca": foreach (Loca loca in UnityEngine.Object.FindObjectsOfType(typeof(Loca))) loca.UpdateLoca(); break;
+            case "RefreshLoca":
+                foreach (Loca loca in UnityEngine.Object.FindObjectsOfType(typeof(Loca))) loca.UpdateLoca();
+                foreach (TMProFontSwitcher font in UnityEngine.Object.FindObjectsOfType(typeof(TMProFontSwitcher))) font.Refresh();
+                foreach (SettingsPopup settings in UnityEngine.Object.FindObjectsOfType(typeof(SettingsPopup))) ShowFlag(settings);
+                break;
         }
     }
 
     static void OnFsmEvent(PlayMakerFSM fsm, string evt)
     {
         var go = fsm.gameObject;
-        if (evt == "BackButton" && go.GetComponent<UINotification>() != null) { go.GetComponent<UINotification>().Hide(); return; }
+        if (evt == "BackButton" && go.GetComponent<UINotification>() != null)
+        {
+            // the shop's details page scrolls back first
+            var scroll = go.GetComponentInChildren<ShopSideScroll>();
+            if (scroll != null && scroll.transform.Find("Contents").GetComponent<RectTransform>().anchorMin.x < -0.5f) scroll.Back();
+            else go.GetComponent<UINotification>().Hide();
+            return;
+        }
         switch (fsm.FsmName + ":" + evt)
         {
             case "AdventureScreen:START":
@@ -64,7 +75,7 @@ public static class Graphs
             case "SettingsPopup:BackButton":
             case "LanguageSelect:BackButton":
             case "LanguageSelect:Selected": Close(go); break;
-            case "SettingsButton:OpenSettings": Open("SettingsPopup"); break;
+            case "SettingsButton:OpenSettings": ShowFlag(Open("SettingsPopup").GetComponent<SettingsPopup>()); break;
             case "SettingsPopup:Language": Open("LanguageSelect"); break;
             case "LanguageButton:Select": go.transform.parent.GetComponent<LanguageSelect>().SelectLanguage(go); break;
             case "TicketsButton:OpenShop": UIManager.ShowNotification("UINotification/ShopPrefab"); break;
@@ -95,16 +106,18 @@ public static class Graphs
         var copy = UnityEngine.Object.Instantiate(template.gameObject, template.parent);
         copy.name = screen + " (open)";
         copy.SetActive(true);
+        BlockMap(true);
         return copy;
     }
 
     static void Close(GameObject screen)
     {
         UnityEngine.Object.Destroy(screen);
-        if (screen.GetComponent<LevelSelect>() != null) BlockMap(false);
+        screen.SetActive(false);
+        if (!GameObject.Find("DoozyUI").transform.Cast<Transform>().Any(t => t.name.EndsWith(" (open)") && t.gameObject.activeSelf)) BlockMap(false);
     }
 
-    // While the level popup is open, the map's buttons and drags are off.
+    // While a popup is open, the map's buttons and drags are off.
     static void BlockMap(bool blocked)
     {
         var swiper = GameObject.Find("Swiper")?.GetComponent<Swiper>();
@@ -117,6 +130,11 @@ public static class Graphs
     {
         var ui = GameObject.Find("DoozyUI");
         return ui == null ? null : ui.transform.Cast<Transform>().FirstOrDefault(t => t.name == name)?.GetComponent<UIElement>();
+    }
+
+    static void ShowFlag(SettingsPopup settings)
+    {
+        settings.transform.Find("Language/Flag").GetComponent<UnityEngine.UI.Image>().sprite = settings.GetActiveLanguageFlag();
     }
 
     static void ShowTickets()

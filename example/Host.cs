@@ -180,6 +180,8 @@ public static class Host
         if (label != null && !string.IsNullOrEmpty(label.text)) text.Append(" \"").Append(label.text).Append('"');
         var toggle = go.GetComponent<Toggle>();
         if (toggle != null) text.Append(toggle.isOn ? " [on]" : " [off]");
+        var image = go.GetComponent<Image>();
+        if (image != null && image.sprite != null) text.Append(" [").Append(image.sprite.name).Append(']');
         var animator = go.GetComponent<Animator>();
         if (animator != null && animator.state != "") text.Append(" <").Append(animator.state).Append('>');
         text.AppendLine();

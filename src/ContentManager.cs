@@ -72,6 +72,7 @@ public class ContentManager : MonoBehaviour
 		if (adventure != null)
 		{
 			adventure.PreExitWorld();
+			InfoText.HideAll();
 			DoozyUI.SceneLoader.Instance.LoadSceneAsync("Game");
 		}
 	}
