@@ -29,8 +29,6 @@ public class Cell : MonoBehaviour
 
     public bool isTarget { get; private set; }
 
-    public bool isLocked => theLockedFlag;
-
     public bool isIdle => theState == State.Idle && !theLockedFlag;
 
     public bool isActive => theState == State.Active;

@@ -36,11 +36,6 @@ public class Content
 		}
 	}
 
-	public int levelCount
-	{
-		get { return theLevels.Count; }
-	}
-
 	/// <summary>
 	/// The id of the highest unlocked level; level 0 is always open.
 	/// </summary>

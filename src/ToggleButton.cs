@@ -14,21 +14,13 @@ public class ToggleButton : MonoBehaviour
 
     public void Toggle()
     {
-        Set(!theOnFlag);
+        theOnFlag = !theOnFlag;
+        OnToggle.Invoke();
     }
 
+    // Turns it off without telling OnToggle: the callers leave the hint mode themselves
     public void Off()
     {
-        Set(false);
-    }
-
-    // Tells OnToggle only of a change, so a listener may call Off() again
-    private void Set(bool on)
-    {
-        if (theOnFlag != on)
-        {
-            theOnFlag = on;
-            OnToggle.Invoke();
-        }
+        theOnFlag = false;
     }
 }

@@ -44,6 +44,8 @@ public class PuzzleTests
     static Cell At(GameObject game, int c, int r, string kind = "Cell") =>
         game.transform.Find("Board").GetComponentsInChildren<Cell>().First(x => x.name == kind + "(Clone)" && x.col == c && x.row == r);
 
+    static bool Locked(Cell cell) => cell.activeStateName.EndsWith("Locked");
+
     static string Text(GameObject game, string path) => game.transform.Find(path).GetComponent<TMP_Text>().text;
 
     static Vector3 Screen(Transform t) => t.root.Find("Game Camera").GetComponent<Camera>().WorldToScreenPoint(t.position);
@@ -128,12 +130,12 @@ public class PuzzleTests
         cell.ForceState("Idle");
         ClassicAssert.IsTrue(cell.isIdle && cell.Toggle());
         cell.SetState(saved);
-        ClassicAssert.IsTrue(cell.isActive && cell.isLocked);
+        ClassicAssert.IsTrue(cell.isActive && Locked(cell));
 
         var hinted = Object.Instantiate(Resources.Load<GameObject>("Cell")).GetComponent<Cell>();
         hinted.Init(0, 0, 3, false, 0);
         ClassicAssert.IsTrue(hinted.Hint(false));
-        ClassicAssert.IsTrue(hinted.isLocked && !hinted.isActive && !hinted.isIdle);
+        ClassicAssert.IsTrue(Locked(hinted) && !hinted.isActive && !hinted.isIdle);
 
         var target = Object.Instantiate(Resources.Load<GameObject>("TargetCell")).GetComponent<Cell>();
         target.Init(2, 0, 12, true, 0);
@@ -190,7 +192,7 @@ public class PuzzleTests
         Touch(At(game, 1, 0));
         Touch(At(game, 3, 0, "TargetCell"));
         ClassicAssert.IsTrue(At(game, 0, 0).isInactive && At(game, 2, 0).isInactive && At(game, 1, 0).isActive);
-        ClassicAssert.IsFalse(At(game, 1, 0).isLocked);
+        ClassicAssert.IsFalse(Locked(At(game, 1, 0)));
 
         Click(game, "Undo");
         ClassicAssert.IsTrue(At(game, 0, 0).isIdle && At(game, 1, 0).isActive);
@@ -210,7 +212,7 @@ public class PuzzleTests
         Click(game, "Hint");
         ClassicAssert.IsTrue(game.transform.Find("HintDecoration").gameObject.activeSelf);
         Touch(At(game, 2, 2));
-        ClassicAssert.IsTrue(At(game, 2, 2).isActive && At(game, 2, 2).isLocked);
+        ClassicAssert.IsTrue(At(game, 2, 2).isActive && Locked(At(game, 2, 2)));
         ClassicAssert.IsFalse(game.transform.Find("Interface/Buttons/Hint").GetComponent<ToggleButton>().isOn);
         Touch(At(game, 0, 0));
         Touch(At(game, 2, 0));
@@ -227,9 +229,9 @@ public class PuzzleTests
         Host.Boot();
         var game = Play(Level(Square), assist: true);
         Touch(At(game, 1, 1));
-        ClassicAssert.IsTrue(At(game, 0, 1).isLocked && At(game, 1, 2).isLocked, "row 1 and column 1 are solved");
-        ClassicAssert.IsTrue(At(game, 3, 1, "TargetCell").isLocked);
-        ClassicAssert.IsFalse(At(game, 0, 0).isLocked);
+        ClassicAssert.IsTrue(Locked(At(game, 0, 1)) && Locked(At(game, 1, 2)), "row 1 and column 1 are solved");
+        ClassicAssert.IsTrue(Locked(At(game, 3, 1, "TargetCell")));
+        ClassicAssert.IsFalse(Locked(At(game, 0, 0)));
         Touch(At(game, 0, 1));
         ClassicAssert.IsFalse(At(game, 0, 1).isActive, "a locked cell does not change");
         Solve(game, Boards[0]);
