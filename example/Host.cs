@@ -176,6 +176,7 @@ public static class Host
         if (!go.activeSelf) text.Append(" (hidden)");
         if (go.GetComponent<Collider2D>() != null || go.GetComponent<Button>() != null)
             text.Append(" @").Append(go.transform.position);
+        if (t.localEulerAngles.z != 0) text.Append(" rot ").Append(t.localEulerAngles.z.ToString("0.#", CultureInfo.InvariantCulture));
         var label = go.GetComponent<TMP_Text>();
         if (label != null && !string.IsNullOrEmpty(label.text)) text.Append(" \"").Append(label.text).Append('"');
         var toggle = go.GetComponent<Toggle>();
@@ -199,7 +200,9 @@ public static class Host
             case "press": LongPress(rest); break;
             case "swipe": Swipe(Point(words[1]), Point(words[2])); break;
             case "call":
-                var result = Call(words[1], words[2], words.Skip(3).ToArray());
+                // the path may hold spaces: it runs up to the Component.Method word
+                int at = Array.FindIndex(words, 2, w => w.Contains('.'));
+                var result = Call(string.Join(" ", words, 1, at - 1), words[at], words.Skip(at + 1).ToArray());
                 if (result != null) Engine.Print("= " + result);
                 break;
             case "action": RunAction(words[1], words[2], words.Skip(3).ToArray()); break;

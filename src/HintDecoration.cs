@@ -52,7 +52,7 @@ public class HintDecoration : MonoBehaviour
 
 		// Set texture ranges
 		horizontalMaterial.SetTextureScale("_MainTex", new Vector2(w / top.localScale.y / 2, 0));
-		verticalMaterial.SetTextureScale("_MainTex", new Vector2(w / top.localScale.y / 2, 0));
+		verticalMaterial.SetTextureScale("_MainTex", new Vector2(h / top.localScale.y / 2, 0));
 
 		color.a = theAlpha;
 		horizontalMaterial.color = color;
