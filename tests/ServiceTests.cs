@@ -33,6 +33,10 @@ public class ServiceTests
     static bool Printed(string line) => Output.Contains(line);
     static int Count(string prefix) => Output.Count(l => l.StartsWith(prefix));
 
+    // A paying store's receipt (state 0: purchased), as the store stand-in's validator reads it.
+    static string Receipt(string productId, string transactionId, int state = 0) =>
+        "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + transactionId + "\",\"productId\":\"" + productId + "\",\"state\":" + state + "}";
+
     // Premium content, entered before (no welcome tickets): 5 tickets.
     static void BootPremium()
     {
@@ -141,7 +145,7 @@ public class ServiceTests
     public void PaidTicketPackIsAddedWithItsRewardPopup()
     {
         Host.Boot();
-        StoreStandIn.PayingStore = p => StoreStandIn.Receipt(p.definition.id, "T-" + p.definition.id);
+        StoreStandIn.PayingStore = p => Receipt(p.definition.id, "T-" + p.definition.id);
         PurchaseManager.Result result = null;
         IsTrue(Shared.PurchaseManager.BuyProduct(TicketPack1, r => result = r));
         IsTrue(result.success);
@@ -163,7 +167,7 @@ public class ServiceTests
     public void SubscriptionIsServerValidatedAtMostEvery12HoursAndExpiryOffersTheShop()
     {
         Host.Boot();
-        StoreStandIn.PayingStore = p => StoreStandIn.Receipt(p.definition.id, "T-" + p.definition.id);
+        StoreStandIn.PayingStore = p => Receipt(p.definition.id, "T-" + p.definition.id);
         Shared.PurchaseManager.InitValidation();
         PurchaseManager.Result result = null;
         Shared.PurchaseManager.BuyProduct(MonthlySub, r => result = r);
@@ -201,7 +205,7 @@ public class ServiceTests
     {
         Host.Boot();
         var codes = new List<int>();
-        foreach (var receipt in new[] { StoreStandIn.Receipt("x_subscription_m", "T1"), StoreStandIn.Receipt("x_subscription_m", "T2", 1),
+        foreach (var receipt in new[] { Receipt("x_subscription_m", "T1"), Receipt("x_subscription_m", "T2", 1),
             "{\"Store\":\"Elsewhere\",\"TransactionID\":\"T3\",\"productId\":\"x_subscription_m\",\"state\":0}", "garbage" })
         {
             var receipts = new JSONArray();

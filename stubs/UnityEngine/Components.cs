@@ -95,7 +95,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Material material;
     }
 
     public class SpriteRenderer : Renderer

@@ -21,11 +21,9 @@ namespace UnityEngine
 
         // Where the host keeps its scenes, as layout files named <scene>.json.
         public static string ScenesFolder = "Scenes";
-        public static string ActiveScene { get; private set; }
 
         // Every line the stand-ins print, for the host and tests to read back.
         public static readonly List<string> Output = new List<string>();
-        public static bool Quiet;
 
         // Stand-ins that keep state of their own clear it here.
         public static event Action Resetting;
@@ -39,7 +37,7 @@ namespace UnityEngine
         public static void Print(string line)
         {
             Output.Add(line);
-            if (!Quiet) Console.WriteLine(line);
+            Console.WriteLine(line);
         }
 
         // The scene's active game objects, depth first.
@@ -146,7 +144,6 @@ namespace UnityEngine
                     var hit = Physics2D.Raycast(new Vector2(world.x, world.y), Vector2.zero, 0);
                     if (hit.collider != null) { thePressedCollider = hit.collider; break; }
                 }
-                if (thePressedCollider != null) thePressedCollider.gameObject.SendMessage("OnMouseDown");
             }
             if (Input.GetMouseButtonUp(0) && thePressedCollider != null)
             {
@@ -216,7 +213,6 @@ namespace UnityEngine
         public static void LoadScene(string name)
         {
             foreach (var root in roots.Where(r => !r.keep).ToList()) DestroyNow(root);
-            ActiveScene = name;
             Print("[scene] " + name);
             var created = Layout.LoadScene(File.ReadAllText(Path.Combine(ScenesFolder, name + ".json")));
             foreach (var go in created) AddRoot(go);
@@ -261,7 +257,6 @@ namespace UnityEngine
         internal static void StopCoroutines(MonoBehaviour owner) { theRoutines.RemoveAll(r => r.owner == owner); }
 
         internal static void Invoke(MonoBehaviour owner, string method, float delay) { theInvokes.Add((owner, method, Time.time + delay)); }
-        internal static void CancelInvokes(MonoBehaviour owner) { theInvokes.RemoveAll(i => i.owner == owner); }
 
         class Routine
         {

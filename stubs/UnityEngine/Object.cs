@@ -19,7 +19,6 @@ namespace UnityEngine
             set { if (this is Component c) c.gameObject.theName = value; else theName = value; }
         }
 
-        public int GetInstanceID() { return id; }
         public override string ToString() { return name; }
 
         static bool Dead(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -103,8 +102,6 @@ namespace UnityEngine
             else if (was && !activeInHierarchy) Engine.Deactivate(this);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
-
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         public Component AddComponent(Type type)
@@ -177,7 +174,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public bool CompareTag(string t) { return gameObject.CompareTag(t); }
         public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
     }
 
@@ -204,9 +200,6 @@ namespace UnityEngine
         internal bool awoken, started;
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
         public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
-        public void CancelInvoke() { Engine.CancelInvokes(this); }
-        public static void print(object message) { Debug.Log(message); }
     }
 }

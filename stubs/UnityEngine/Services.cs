@@ -18,7 +18,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
@@ -26,7 +25,6 @@ namespace UnityEngine
             deltaTime = dt * timeScale;
             time += deltaTime;
             unscaledTime += dt;
-            frameCount++;
         }
 
         internal static void Reset()
@@ -117,12 +115,11 @@ namespace UnityEngine
         public static string deviceModel { get { return "Stand-in phone"; } }
     }
 
-    // Logs are the developer's, not the player's: they go to the error stream.
+    // Logs are the developer's, not the player's: only errors are shown, on the error stream.
     public static class Debug
     {
-        public static bool showLogs;
-        public static void Log(object message) { if (showLogs) Console.Error.WriteLine(message); }
-        public static void LogWarning(object message) { if (showLogs) Console.Error.WriteLine("warning: " + message); }
+        public static void Log(object message) { }
+        public static void LogWarning(object message) { }
         public static void LogError(object message) { Console.Error.WriteLine("error: " + message); }
     }
 
@@ -165,7 +162,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Write(); }
-        public static void DeleteAll() { theValues = new JsonObject(); Write(); }
         public static int GetInt(string key, int defaultValue = 0) { return Values[key] is JsonValue v && v.TryGetValue(out int i) ? i : defaultValue; }
         public static void SetInt(string key, int value) { Set(key, value); }
         public static float GetFloat(string key, float defaultValue = 0) { return Values[key] is JsonValue v && v.TryGetValue(out float f) ? f : defaultValue; }
@@ -173,7 +169,6 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values[key] is JsonValue v && v.TryGetValue(out string s) ? s : defaultValue; }
         public static void SetString(string key, string value) { Set(key, value); }
-        public static void Save() { }
     }
 
     // Reads and writes the public fields of serializable types, as Unity's serializer does.

@@ -44,7 +44,6 @@ namespace UnityEngine
         public Transform root { get { return theParent == null ? this : theParent.root; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
-        public int GetSiblingIndex() { return theParent == null ? 0 : theParent.children.IndexOf(this); }
 
         public Transform Find(string path)
         {
@@ -96,12 +95,6 @@ namespace UnityEngine
         {
             get { return Quaternion.Euler(eulerAngles); }
             set { eulerAngles = value.eulerAngles; }
-        }
-
-        public Quaternion localRotation
-        {
-            get { return Quaternion.Euler(localEulerAngles); }
-            set { localEulerAngles = value.eulerAngles; }
         }
     }
 

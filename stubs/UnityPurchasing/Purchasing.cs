@@ -96,14 +96,12 @@ namespace UnityEngine.Purchasing
 		}
 	}
 
-	// Test code only: set PayingStore to make purchases succeed; it returns the receipt of a paid product (null: the buyer cancels).
+	// Test code only: set PayingStore to make purchases succeed; it returns the receipt of a paid product (null: the buyer
+	// cancels), {"Store":"GooglePlay","TransactionID":..,"productId":..,"state":0 (purchased)}.
 	public static class StoreStandIn
 	{
 		public static Func<Product, string> PayingStore;
 		static StoreStandIn() { Engine.Resetting += () => PayingStore = null; }
-		public static string Receipt(string productId, string transactionId, int state = 0) =>
-			"{\"Store\":\"GooglePlay\",\"TransactionID\":" + System.Text.Json.JsonSerializer.Serialize(transactionId)
-			+ ",\"productId\":" + System.Text.Json.JsonSerializer.Serialize(productId) + ",\"state\":" + state + "}";
 	}
 
 	public static class UnityPurchasing
