@@ -205,7 +205,12 @@ public static class Host
                 var result = Call(string.Join(" ", words, 1, at - 1), words[at], words.Skip(at + 1).ToArray());
                 if (result != null) Engine.Print("= " + result);
                 break;
-            case "action": RunAction(words[1], words[2], words.Skip(3).ToArray()); break;
+            case "action":
+                var action = RunAction(words[1], words[2], words.Skip(3).ToArray());
+                Engine.Step(FrameTime);
+                foreach (var f in action.GetType().GetFields())
+                    if (f.GetValue(action) is FsmVector3 v) Engine.Print("= " + f.Name + " " + v.Value);
+                break;
             case "show": Find(rest).SetActive(true); Engine.Step(FrameTime); break;
             case "hide": Find(rest).SetActive(false); Engine.Step(FrameTime); break;
             case "broadcast": PlayMakerFSM.BroadcastEvent(rest); Engine.Step(FrameTime); break;
