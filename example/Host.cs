@@ -174,7 +174,7 @@ public static class Host
         var go = t.gameObject;
         text.Append(indent).Append(go.name);
         if (!go.activeSelf) text.Append(" (hidden)");
-        if (go.GetComponent<Collider2D>() != null || go.GetComponent<Button>() != null)
+        if (go.GetComponent<Collider2D>() != null || go.GetComponent<Button>() != null || go.GetComponent<Camera>() != null)
             text.Append(" @").Append(go.transform.position);
         if (t.localEulerAngles.z != 0) text.Append(" rot ").Append(t.localEulerAngles.z.ToString("0.#", CultureInfo.InvariantCulture));
         var label = go.GetComponent<TMP_Text>();
