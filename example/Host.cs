@@ -58,9 +58,11 @@ public static class Host
         return found.gameObject;
     }
 
-    static void Touch(Vector2 screen, float holdSeconds, Vector2? end = null)
+    // pressed: what the event system does as the finger goes down (a UI button's click)
+    static void Touch(Vector2 screen, float holdSeconds, Vector2? end = null, Action pressed = null)
     {
         Input.SetTouch(screen, TouchPhase.Began);
+        pressed?.Invoke();
         Engine.Step(FrameTime);
         for (float t = 0; t < holdSeconds; t += FrameTime)
         {
@@ -98,17 +100,13 @@ public static class Host
 
     static void Press(GameObject go, float hold)
     {
-        var point = ScreenPoint(go);
         var button = go.GetComponent<Button>();
         var toggle = go.GetComponent<Toggle>();
-        if (button == null && toggle == null) { Touch(point, hold); return; }
-        Input.SetTouch(point, TouchPhase.Began);
-        if (button != null && button.interactable && button.enabled) button.onClick.Invoke();
-        if (toggle != null && toggle.interactable) toggle.isOn = !toggle.isOn;
-        Engine.Step(FrameTime);
-        for (float t = 0; t < hold; t += FrameTime) Engine.Step(FrameTime);
-        Input.SetTouch(point, TouchPhase.Ended);
-        Engine.Step(FrameTime);
+        Touch(ScreenPoint(go), hold, null, () =>
+        {
+            if (button != null && button.interactable && button.enabled) button.onClick.Invoke();
+            if (toggle != null && toggle.interactable) toggle.isOn = !toggle.isOn;
+        });
     }
 
     public static void Pause() { Engine.Pause(true); Engine.Step(FrameTime); }
