@@ -58,11 +58,11 @@ public static class Host
         return found.gameObject;
     }
 
-    // pressed: what the event system does as the finger goes down (a UI button's click)
-    static void Touch(Vector2 screen, float holdSeconds, Vector2? end = null, Action pressed = null)
+    // released: what the event system does as the finger lifts (a UI button's click), after that frame's
+    // updates, so that what the click creates first updates in the next frame
+    static void Touch(Vector2 screen, float holdSeconds, Vector2? end = null, Action released = null)
     {
         Input.SetTouch(screen, TouchPhase.Began);
-        pressed?.Invoke();
         Engine.Step(FrameTime);
         for (float t = 0; t < holdSeconds; t += FrameTime)
         {
@@ -70,6 +70,9 @@ public static class Host
             Engine.Step(FrameTime);
         }
         Input.SetTouch(end ?? screen, TouchPhase.Ended);
+        Engine.Step(FrameTime);
+        if (released == null) return;
+        released();
         Engine.Step(FrameTime);
     }
 
@@ -79,6 +82,7 @@ public static class Host
     // Where an object is on the screen: through its canvas for UI, else through the camera that sees it.
     static Vector2 ScreenPoint(GameObject go)
     {
+        if (!go.activeInHierarchy) throw new ArgumentException(Engine.PathOf(go) + " is hidden: it is not on the screen");
         if (go.transform is RectTransform rt && UnderCanvas(go.transform))
         {
             var r = RectTransformUtility.ScreenRect(rt);
@@ -94,7 +98,7 @@ public static class Host
 
     static bool UnderCanvas(Transform t) { return t != null && (t.GetComponent<Canvas>() != null || UnderCanvas(t.parent)); }
 
-    // A tap goes through Input as a touch; a UI button gets its click (as it is pressed) and a toggle flips.
+    // A tap goes through Input as a touch; a UI button gets its click (as it is released) and a toggle flips.
     public static void Tap(string path) { Press(Find(path), 0); }
     public static void LongPress(string path) { Press(Find(path), 0.7f); }
 
@@ -102,7 +106,7 @@ public static class Host
     {
         var button = go.GetComponent<Button>();
         var toggle = go.GetComponent<Toggle>();
-        Touch(ScreenPoint(go), hold, null, () =>
+        Touch(ScreenPoint(go), hold, null, button == null && toggle == null ? (Action)null : () =>
         {
             if (button != null && button.interactable && button.enabled) button.onClick.Invoke();
             if (toggle != null && toggle.interactable) toggle.isOn = !toggle.isOn;
@@ -150,6 +154,9 @@ public static class Host
             ?? throw new ArgumentException("no action " + actionName);
         var action = (FsmStateAction)Activator.CreateInstance(type);
         action.Reset();
+        // the editor gives every owner field "use owner"
+        foreach (var owner in type.GetFields().Where(f => f.FieldType == typeof(FsmOwnerDefault) && f.GetValue(action) == null))
+            owner.SetValue(action, new FsmOwnerDefault());
         foreach (var pair in fields.Select(f => f.Split(new[] { '=' }, 2)))
         {
             var field = type.GetField(pair[0]);

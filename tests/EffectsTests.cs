@@ -24,6 +24,8 @@ public class EffectsTests
     public void LoaderHintFrameAndTapEffectComeAndGo()
     {
         Host.Boot();
+        // the hint button shows from the seventh tutorial level on
+        PlayerPrefs.SetInt(PlayerPrefsKeys.GetContentProgressKey(Singleton<Toolbox>.Shared.ContentManager.Active.id), 6);
         InfoText.HideAll();
         Host.Tap("AdventureScreen/Adventure/Tutorial(Clone)/Level1");
         Host.Tap("DoozyUI/LevelSelect (open)/PlayButton");

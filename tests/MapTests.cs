@@ -188,6 +188,24 @@ public class MapTests
 	}
 
 	[Test]
+	public void PlayAtLevelSixOnOneShowsTheDifficultyTipUntilTheNextTap()
+	{
+		Host.Boot();
+		for (int level = 0; level < 5; level++) Finish(Shared.ContentManager.Free, level);
+		Shared.TempData.focusLevel = null;
+		ReloadMap();
+		InfoText.HideAll();
+		Host.Tap(PathOf("Level6"));
+		Host.Run(1);
+		Host.Tap(Engine.PathOf(Popup) + "/PlayButton");
+		Host.Run(1);
+		Assert.That(Object.FindObjectsOfType(typeof(InfoTextElement)).Length == 1 && Popup != null, "the button's click comes as the finger lifts, so that release leaves its tip");
+		Host.TapAt(new Vector2(540, 300));
+		Host.Run(1);
+		Assert.That(Object.FindObjectsOfType(typeof(InfoTextElement)), Is.Empty);
+	}
+
+	[Test]
 	public void NextPlayableLevelIsTheFirstUnfinishedOne()
 	{
 		Host.Boot();
