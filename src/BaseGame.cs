@@ -68,6 +68,8 @@ public class BaseGame : MonoBehaviour
 
     protected int thePlayTimeInMs;
 
+    private float thePlayTimeFractionInMs;
+
     protected int theCellExcludesUsed;
 
     protected int theLineExcludesUsed;
@@ -425,7 +427,9 @@ public class BaseGame : MonoBehaviour
                     }
                 }
 
-                thePlayTimeInMs += (int)(Time.deltaTime * 1000);
+                thePlayTimeFractionInMs += Time.deltaTime * 1000;
+                thePlayTimeInMs += (int)thePlayTimeFractionInMs;
+                thePlayTimeFractionInMs -= (int)thePlayTimeFractionInMs;
 
                 if (theLongPressTimerInMs > -1)
                 {

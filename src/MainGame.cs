@@ -314,29 +314,29 @@ public class MainGame : BaseGame
         {
             // Undo/discard redundant states until possible user changes are found
             while (!Undo()) {}
+        }
 
-            // Check solution statuses like we were after a user tap
-            if (levelProperties.assistModeEnabled)
+        // Check solution statuses like we were after a user tap
+        if (levelProperties.assistModeEnabled)
+        {
+            // Update the locks of all cells
+            for (int row = 0; row < theRows; row++)
             {
-                // Update the locks of all cells
-                for (int row = 0; row < theRows; row++)
+                for (int col = 0; col < theColumns; col++)
                 {
-                    for (int col = 0; col < theColumns; col++)
-                    {
-                        LockLinesIfSolved(col, row);
-                    }
-                }
-
-                // If board is solved, show solution and proceed
-                if (IsBoardSolved())
-                {
-                    OnBoardSolved();
+                    LockLinesIfSolved(col, row);
                 }
             }
-            else
+
+            // If board is solved, show solution and proceed
+            if (!theHasFinishedBoard && IsBoardSolved())
             {
-                CheckSolution(0, 0);
+                OnBoardSolved();
             }
+        }
+        else
+        {
+            CheckSolution(0, 0);
         }
     }
 

@@ -290,6 +290,12 @@ public class Toolbox : Singleton<Toolbox>
 
     private void UnfreezeTimeInternal()
     {
+        // A resume with no pause before it (the engine sends one at start) has nothing to unfreeze
+        if (theFreezeTimeRefCount == 0)
+        {
+            return;
+        }
+
         --theFreezeTimeRefCount;
         if (theFreezeTimeRefCount == 0)
         {

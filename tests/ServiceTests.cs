@@ -400,6 +400,11 @@ public class ServiceTests
         IsTrue(Printed("[notification] cleared 3"));
         AreEqual(1, Time.timeScale);
         AreEqual(1, PlayerPrefs.GetInt(PlayerPrefsKeys.APP_RESUME_AMOUNT));
+        Host.Resume();
+        Host.Pause();
+        AreEqual(0, Time.timeScale, "a resume with no pause before it, as the engine sends at start, leaves the next pause freezing time");
+        Host.Resume();
+        AreEqual(1, Time.timeScale);
 
         Shared.DelayedHideInitialLoader();
         Host.Run(5.1f);
