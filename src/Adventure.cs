@@ -147,9 +147,9 @@ public class Adventure : AdventurePath
 			GetButtons();
 			// Buttons are numbered 0..Count-1 in the order GetButtons produced.
 			int nextNumber = 0;
-			for (int iii = 0; iii < theButtons.Count; iii++)
+			for (int i = 0; i < theButtons.Count; i++)
             {
-				LevelButton levelButton = theButtons[iii];
+				LevelButton levelButton = theButtons[i];
 				levelButton.SetData(nextNumber++);
 			}
 
@@ -302,15 +302,15 @@ public class Adventure : AdventurePath
 	/// </summary>
 	int FindNextPlayableLevel(Difficulty difficulty)
     {
-		for(int iii = 0; iii < theButtons.Count; iii++)
+		for(int i = 0; i < theButtons.Count; i++)
         {
-			LevelPropertiesMain levelProperties = theButtons[iii].levelProperties;
+			LevelPropertiesMain levelProperties = theButtons[i].levelProperties;
 			LevelRecord record = Singleton<Toolbox>.Shared.ContentManager.Active.GetLevelRecordInfo(levelProperties.levelId);
 			LevelRecord.DifficultyRecord overallRecord = record.GetBestRecord();
 			//if difficulty is demo check if level has been finished at all, otherwise check if level has content for this difficulty and has not been finished with it yet
 			if ((difficulty == Difficulty.Demo) ? overallRecord.isFinished == false : (levelProperties.HasContentForDifficulty(difficulty) && record.GetDifficultyRecord(difficulty).isFinished == false))
             {
-				return iii;
+				return i;
             }
         }
 		return -1;

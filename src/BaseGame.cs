@@ -168,12 +168,12 @@ public class BaseGame : MonoBehaviour
         // Restore the saved grid
         if (savedGrid != null)
         {
-            for (var c = 0; c < theGridCells.GetLength(1); c++)
+            for (var r = 0; r < theGridCells.GetLength(1); r++)
             {
-                var stateStr = savedGrid[c].Value.Split(',');
-                for (var r = 0; r < theGridCells.GetLength(0); r++)
+                var stateStr = savedGrid[r].Value.Split(',');
+                for (var c = 0; c < theGridCells.GetLength(0); c++)
                 {
-                    theGridCells[r, c].GetComponent<Cell>().ForceState(stateStr[r]);
+                    theGridCells[c, r].GetComponent<Cell>().ForceState(stateStr[c]);
                 }
             }
         }
@@ -225,12 +225,12 @@ public class BaseGame : MonoBehaviour
     private void LayoutInterface()
     {
         var screenWidth = Util.GetScreenWidthInUnits();
-        var sizeDelta = transform as RectTransform;
-        if (!Mathf.Approximately(sizeDelta.sizeDelta.x, screenWidth))
+        var gameTransform = transform as RectTransform;
+        if (!Mathf.Approximately(gameTransform.sizeDelta.x, screenWidth))
         {
-            sizeDelta.sizeDelta = new Vector2(screenWidth, sizeDelta.sizeDelta.y);
-            var rect = theInterfaceTransform.GetComponent<SpriteRenderer>();
-            rect.size = new Vector2(screenWidth - theInterfaceTransform.offsetMin.x, rect.size.y);
+            gameTransform.sizeDelta = new Vector2(screenWidth, gameTransform.sizeDelta.y);
+            var background = theInterfaceTransform.GetComponent<SpriteRenderer>();
+            background.size = new Vector2(screenWidth - theInterfaceTransform.offsetMin.x, background.size.y);
         }
     }
 
@@ -312,8 +312,8 @@ public class BaseGame : MonoBehaviour
         theBoardAppearTimerInMs = (int)(GetCellDelay(cellNum) * 1000);
 
         // Calculate and apply board scale (grid size)
-        var tempBoardSize = Mathf.Min(theBoardTransform.rect.width, theBoardTransform.rect.height);
-        var newScale = Mathf.Min(tempBoardSize / theGridCells.GetLength(0), tempBoardSize / theGridCells.GetLength(1));
+        var boardSize = Mathf.Min(theBoardTransform.rect.width, theBoardTransform.rect.height);
+        var newScale = Mathf.Min(boardSize / theGridCells.GetLength(0), boardSize / theGridCells.GetLength(1));
         theBoardTransform.localScale = new Vector3(newScale, newScale, 1);
 
         UpdateProgress();
@@ -834,13 +834,13 @@ public class BaseGame : MonoBehaviour
         InfoText.HideAll();
         PlayMakerFSM.BroadcastEvent("GameFinished");
 
-        var sizeDelta = transform as RectTransform;
+        var gameTransform = transform as RectTransform;
         theLevelResultScreen = CreateLevelResultScreen();
 
         theScrollingFlag = true;
 
         iTween.MoveTo(theGameCamera.gameObject, iTween.Hash(
-            "x", sizeDelta.sizeDelta.x,
+            "x", gameTransform.sizeDelta.x,
             "time", SCREEN_SCROLL_DURATION,
             "delay", 1.2f,
             "easeType", iTween.EaseType.easeOutQuart,
@@ -866,14 +866,14 @@ public class BaseGame : MonoBehaviour
             Debug.LogError("[BaseGame] ResultInterface resource not set!");
         }
 
-        var sizeDelta = transform as RectTransform;
+        var gameTransform = transform as RectTransform;
 
-        var resultGO = Instantiate(theResultInterface, sizeDelta);
-        resultGO.GetComponent<RectTransform>().sizeDelta = new Vector2(sizeDelta.sizeDelta.x, 0);
+        var resultGO = Instantiate(theResultInterface, gameTransform);
+        resultGO.GetComponent<RectTransform>().sizeDelta = new Vector2(gameTransform.sizeDelta.x, 0);
         var resultRect = resultGO.GetComponent<SpriteRenderer>();
-        resultRect.size = new Vector2(sizeDelta.sizeDelta.x, resultRect.size.y);
-        ((RectTransform)resultGO.transform).offsetMin = new Vector2(sizeDelta.sizeDelta.x, 0);
-        ((RectTransform)resultGO.transform).offsetMax = new Vector2(sizeDelta.sizeDelta.x, 0);
+        resultRect.size = new Vector2(gameTransform.sizeDelta.x, resultRect.size.y);
+        ((RectTransform)resultGO.transform).offsetMin = new Vector2(gameTransform.sizeDelta.x, 0);
+        ((RectTransform)resultGO.transform).offsetMax = new Vector2(gameTransform.sizeDelta.x, 0);
 
         return resultGO;
     }
@@ -1027,21 +1027,21 @@ public class BaseGame : MonoBehaviour
         into.Add("cellexcl", new JSONNumber(theCellExcludesUsed));
         into.Add("lineexcl", new JSONNumber(theLineExcludesUsed));
         into.Add("retries", new JSONNumber(Singleton<Toolbox>.Shared.TempData.levelRetries));
-        var cols = new JSONArray();
+        var rows = new JSONArray();
         for (var r = 0; r < theGridCells.GetLength(1); r++) // Start at the top row
         {
-            var rows = new List<string>();
+            var cells = new List<string>();
             for (var c = 0; c < theGridCells.GetLength(0); c++) // Start at the left-most column
             {
                 var cell = theGridCells[c, r];
                 var s = cell != null ? cell.GetComponent<Cell>() : null;
-                rows.Add(s != null ? s.activeStateName : "-");
+                cells.Add(s != null ? s.activeStateName : "-");
             }
 
-            cols.Add(string.Join(",", rows.ToArray()));
+            rows.Add(string.Join(",", cells.ToArray()));
         }
 
-        into.Add("grid", cols);
+        into.Add("grid", rows);
     }
 
     /// <summary>
@@ -1065,9 +1065,9 @@ public class BaseGame : MonoBehaviour
     public void EndGameShowResult()
     {
         theScrollingFlag = true;
-        var sizeDelta = transform as RectTransform;
+        var gameTransform = transform as RectTransform;
         iTween.MoveTo(theGameCamera.gameObject, iTween.Hash(
-            "x", sizeDelta.sizeDelta.x,
+            "x", gameTransform.sizeDelta.x,
             "time", SCREEN_SCROLL_DURATION,
             "easeType", iTween.EaseType.easeOutQuart,
             "onComplete", "OnEndGameShowResultComplete",

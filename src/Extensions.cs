@@ -33,9 +33,9 @@ public static class Extensions
 
         var canvasRect = canvas.GetComponent<RectTransform>();
 
-        var viewportPosition = worldCamera.WorldToScreenPoint(anchor.transform.position);
+        var screenPosition = worldCamera.WorldToScreenPoint(anchor.transform.position);
         var output = Vector2.zero;
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, viewportPosition, camera, out output);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, screenPosition, camera, out output);
 
         return output;
     }
@@ -56,9 +56,9 @@ public static class Extensions
         if (field != null) {
             field.SetText(label);
         } else {
-            var field2 = o.GetComponent<TextMeshPro>();
-            if (field2 != null) {
-                field2.SetText(label);
+            var textMesh = o.GetComponent<TextMeshPro>();
+            if (textMesh != null) {
+                textMesh.SetText(label);
             } else {
                 Debug.LogError("[Util] Could not find a TextMeshPro field to assign value: " + label);
             }
@@ -76,9 +76,9 @@ public static class Extensions
         if (field != null) {
             field.color = color;
         } else {
-            var field2 = o.GetComponent<TextMeshPro>();
-            if (field2 != null) {
-                field2.color = color;
+            var textMesh = o.GetComponent<TextMeshPro>();
+            if (textMesh != null) {
+                textMesh.color = color;
             }
         }
     }

@@ -37,32 +37,32 @@ public class InfoTextElement : MonoBehaviour {
 
         bottomPointer.SetActive(false);
         topPointer.SetActive(false);
-        GameObject GOPointer = null;
+        GameObject pointer = null;
         switch (layout) {
             case InfoText.Layout.Above:
-                GOPointer = bottomPointer;
+                pointer = bottomPointer;
                 theTransform.pivot = new Vector2(0.5f, 0f);
                 anchorPosition.y += 100;
                 break;
             case InfoText.Layout.Below:
-                GOPointer = topPointer;
+                pointer = topPointer;
                 background.transform.localScale = new Vector3(1f, -1f, 1f);
                 theTransform.pivot = new Vector2(0.5f, 1f);
                 anchorPosition.y -= 70;
                 break;
         }
 
-        if (withPointer && GOPointer != null) {
-            GOPointer.SetActive(true);
+        if (withPointer && pointer != null) {
+            pointer.SetActive(true);
         }
 
         RectTransform parentRT = transform.parent.GetComponent<RectTransform>();
-        float padding2 = 15f;
-        float rightBorder = (parentRT.sizeDelta.x - theFinalSize.x) / 2f - padding2;
+        float sidePadding = 15f;
+        float rightBorder = (parentRT.sizeDelta.x - theFinalSize.x) / 2f - sidePadding;
         float leftBorder = -rightBorder;
         float shiftX = 0f;
 
-        Vector2 pointerPos = GOPointer.GetComponent<RectTransform>().anchoredPosition;
+        Vector2 pointerPos = pointer.GetComponent<RectTransform>().anchoredPosition;
         if (anchorPosition.x < leftBorder) {
             shiftX = leftBorder - anchorPosition.x;
             anchorPosition.x = leftBorder;
@@ -71,7 +71,7 @@ public class InfoTextElement : MonoBehaviour {
             anchorPosition.x = rightBorder;
         }
         pointerPos.x -= shiftX;
-        GOPointer.GetComponent<RectTransform>().anchoredPosition = pointerPos;
+        pointer.GetComponent<RectTransform>().anchoredPosition = pointerPos;
         theTransform.anchoredPosition3D = anchorPosition;
         theTransform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
 

@@ -59,9 +59,9 @@ public class LevelPropertiesBase {
     }
 
     public void LevelLoaded() {
-        float diff = (float)(DateTime.Now.Subtract(theStartPrepareTime).TotalMilliseconds / 1000f);
-        Singleton<Toolbox>.Shared.DelayedCallScaled(.5f - diff, new System.Action(() => {
+        float elapsedSeconds = (float)(DateTime.Now.Subtract(theStartPrepareTime).TotalMilliseconds / 1000f);
+        Singleton<Toolbox>.Shared.DelayedCallScaled(.5f - elapsedSeconds, () => {
             PlayMakerFSM.BroadcastEvent("LevelLoaded");
-        }));
+        });
     }
 }

@@ -276,18 +276,18 @@ public class LevelSelect : MonoBehaviour
     
     Difficulty GetHighestDifficulty(LevelPropertiesMain levelProperties)
     {
-        Difficulty highestLevel = Difficulty.One;
+        Difficulty highestDifficulty = Difficulty.One;
         foreach (Difficulty difficulty in System.Enum.GetValues(typeof(Difficulty)))
         {
             if (levelProperties.HasContentForDifficulty(difficulty))
             {
-                if ((int)difficulty > (int)highestLevel)
+                if ((int)difficulty > (int)highestDifficulty)
                 {
-                    highestLevel = difficulty;
+                    highestDifficulty = difficulty;
                 }
             }
         }
-        return highestLevel;
+        return highestDifficulty;
     }
     
     Difficulty IntToDifficulty(int i)

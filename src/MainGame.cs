@@ -160,8 +160,8 @@ public class MainGame : BaseGame
 
     protected override GameObject CreateLevelResultScreen()
 	{
-		GameObject aResultScreen = base.CreateLevelResultScreen();
-		LevelResultScreen resultScript = aResultScreen.GetComponent<LevelResultScreen>();
+		GameObject resultScreen = base.CreateLevelResultScreen();
+		LevelResultScreen resultScript = resultScreen.GetComponent<LevelResultScreen>();
 
 		resultScript.Set(
 			properties,
@@ -174,7 +174,7 @@ public class MainGame : BaseGame
 			theLineExcludesUsed
 		);
 
-		return aResultScreen;
+		return resultScreen;
 	}
 
 	// When a target cell is tapped
@@ -230,16 +230,16 @@ public class MainGame : BaseGame
 
     private string[,] GetBoardState()
     {
-        string[,] imageData = new string[theGridCells.GetLength(0), theGridCells.GetLength(1)];
+        string[,] state = new string[theGridCells.GetLength(0), theGridCells.GetLength(1)];
         for (int row=0; row<theGridCells.GetLength(1); row++)
         {
             for (int col=0; col<theGridCells.GetLength(0); col++)
             {
                 Cell cell = theGridCells[col, row].GetComponent<Cell>();
-                imageData[col, row] = cell != null ? cell.activeStateName : null;
+                state[col, row] = cell != null ? cell.activeStateName : null;
             }
         }
-        return imageData;
+        return state;
     }
 
     private bool CompareBoardStates(string[,] state1, string[,] state2)
@@ -263,8 +263,8 @@ public class MainGame : BaseGame
 
     private void SaveBoardStateToHistory()
     {
-        string[,] newImageData = GetBoardState();
-        if (theHistory.Count == 0 || !CompareBoardStates(newImageData, theHistory[theHistory.Count - 1]))
+        string[,] newState = GetBoardState();
+        if (theHistory.Count == 0 || !CompareBoardStates(newState, theHistory[theHistory.Count - 1]))
             theHistory.Add(GetBoardState());
     }
 
@@ -283,8 +283,8 @@ public class MainGame : BaseGame
     {
         if (theHistory.Count > 0)
         {
-            string[,] currentImageData = GetBoardState();
-            string[,] oldImageData = theHistory[theHistory.Count - 1];
+            string[,] currentState = GetBoardState();
+            string[,] oldState = theHistory[theHistory.Count - 1];
             theHistory.RemoveAt(theHistory.Count - 1);
 
             for (int row=0; row<theGridCells.GetLength(1); row++)
@@ -293,15 +293,15 @@ public class MainGame : BaseGame
                 {
                     Cell cell = theGridCells[col, row].GetComponent<Cell>();
                     if (cell != null)
-                        cell.SetState(oldImageData[col, row]);
+                        cell.SetState(oldState[col, row]);
                 }
             }
 
-            string[,] newImageData = GetBoardState();
+            string[,] newState = GetBoardState();
 
             Singleton<Toolbox>.Shared.Analytics.CustomEvent("feature_undo");
 
-            return !CompareBoardStates(currentImageData, newImageData);
+            return !CompareBoardStates(currentState, newState);
         }
 
         return true;

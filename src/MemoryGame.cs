@@ -206,12 +206,12 @@ public class MemoryGame : BaseGame
 
     protected override GameObject CreateLevelResultScreen()
 	{
-		GameObject aResultScreen = base.CreateLevelResultScreen();
-		LevelResultScreen resultScript = aResultScreen.GetComponent<LevelResultScreen>();
+		GameObject resultScreen = base.CreateLevelResultScreen();
+		LevelResultScreen resultScript = resultScreen.GetComponent<LevelResultScreen>();
 
 		resultScript.Set(properties, thePlayTimeInMs, theHintsUsed);
 
-		return aResultScreen;
+		return resultScreen;
 	}
 
     protected override void OnTargetCellTap(Cell cell)

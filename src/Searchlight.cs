@@ -15,9 +15,9 @@ public class Searchlight : MonoBehaviour {
 }
 	
 	private void MoveLight () {
-	   float speed = Random.Range(3f, 6f);
+	   float duration = Random.Range(3f, 6f);
 		
-		iTween.RotateTo(this.gameObject, iTween.Hash("z", direction == 0 ? minAngle : maxAngle, "time", speed, "easeType", iTween.EaseType.easeInOutQuad, "onComplete", "OnMoveComplete", "onCompleteTarget", this.gameObject));
+		iTween.RotateTo(this.gameObject, iTween.Hash("z", direction == 0 ? minAngle : maxAngle, "time", duration, "easeType", iTween.EaseType.easeInOutQuad, "onComplete", "OnMoveComplete", "onCompleteTarget", this.gameObject));
 	}
 	
 	/// <summary>

@@ -27,39 +27,39 @@ public class ShopReward : MonoBehaviour
 
 	public void Init (PurchaseManager.ProductId type, string title, string text, int amount, UnityAction callback) 
 	{
-		string rewardEffectName;
+		string rewardIconName;
 		
 		// Only these five products have icon prefabs. For any other product nothing is
 		// instantiated and the callback is not stored, so OnHide invokes nothing.
 		switch (type)
 		{
 			case PurchaseManager.ProductId.pluszle_content_subscription_m_2:
-			rewardEffectName = "SubMonth";
+			rewardIconName = "SubMonth";
 			break;
 			case PurchaseManager.ProductId.pluszle_content_subscription_y_2:
-			rewardEffectName = "SubYear";
+			rewardIconName = "SubYear";
 			break;
 			case PurchaseManager.ProductId.pluszle_ticket_pack_1:
-			rewardEffectName = "TicketPack1";
+			rewardIconName = "TicketPack1";
 			break;
 			case PurchaseManager.ProductId.pluszle_ticket_pack_2:
-			rewardEffectName = "TicketPack2";
+			rewardIconName = "TicketPack2";
 			break;
 			case PurchaseManager.ProductId.pluszle_ticket_pack_3:
-			rewardEffectName = "TicketPack3";
+			rewardIconName = "TicketPack3";
 			break;
 			default:
-			rewardEffectName = null;
+			rewardIconName = null;
 			break;
 		}
 		
-		if (!string.IsNullOrEmpty(rewardEffectName))
+		if (!string.IsNullOrEmpty(rewardIconName))
 		{
 			theCallback = callback;
 			
 			// Loads from Resources at "Shop/RewardIcons/<name>", so the prefab names must match
 			// the strings above.
-			var go = Instantiate(Resources.Load<GameObject>("Shop/RewardIcons/" + rewardEffectName), container) as GameObject;
+			var go = Instantiate(Resources.Load<GameObject>("Shop/RewardIcons/" + rewardIconName), container) as GameObject;
 			var rewardIcon = go.transform;
 			
 			var labels = rewardIcon.FindChildren("Title");

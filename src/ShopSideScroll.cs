@@ -21,7 +21,7 @@ public class ShopSideScroll : MonoBehaviour
 	/// <summary>
 	/// Duration in seconds for both anchor tweens.
 	/// </summary>
-	private float theScrollSpeed = 0.65f;
+	private float theScrollDuration = 0.65f;
 	
 	/// <summary>
 	/// Only two pages exist: 0 is the list, 1 is subscription details.
@@ -128,10 +128,10 @@ public class ShopSideScroll : MonoBehaviour
 		
 		var block = CreateBlockLayer();
 		
-		contents.DOAnchorMin(minAnchor, theScrollSpeed).SetEase(Ease.OutExpo);
+		contents.DOAnchorMin(minAnchor, theScrollDuration).SetEase(Ease.OutExpo);
 		// The block is removed when the max-anchor tween finishes. Both tweens share the same
 		// duration.
-		contents.DOAnchorMax(maxAnchor, theScrollSpeed).SetEase(Ease.OutExpo).OnComplete(() => {
+		contents.DOAnchorMax(maxAnchor, theScrollDuration).SetEase(Ease.OutExpo).OnComplete(() => {
 			Destroy(block);
 		});
 		

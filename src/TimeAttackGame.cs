@@ -73,11 +73,11 @@ public class TimeAttackGame : BaseGame
 	// Create and store the game result
 	protected override GameObject CreateLevelResultScreen()
 	{
-		GameObject aResultScreen = base.CreateLevelResultScreen();
+		GameObject resultScreen = base.CreateLevelResultScreen();
 
-		LevelResultScreen mainResult = aResultScreen.GetComponent<LevelResultScreen>();
-		mainResult.Set(properties, theBoardsFinished);
+		LevelResultScreen resultScript = resultScreen.GetComponent<LevelResultScreen>();
+		resultScript.Set(properties, theBoardsFinished);
 
-		return aResultScreen;
+		return resultScreen;
 	}
 }

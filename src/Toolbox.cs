@@ -137,7 +137,7 @@ public class Toolbox : Singleton<Toolbox>
         }
     }
 
-    private IEnumerator WaitUnscaled(float seconds, bool unscaled, System.Action callback)
+    private IEnumerator Wait(float seconds, bool unscaled, System.Action callback)
     {
         if (unscaled)
         {
@@ -235,12 +235,12 @@ public class Toolbox : Singleton<Toolbox>
     
     public void DelayedCallUnscaled(float seconds, System.Action callback)
     {
-        StartCoroutine(WaitUnscaled(seconds, true, callback));
+        StartCoroutine(Wait(seconds, true, callback));
     }
 
     public void DelayedCallScaled(float seconds, System.Action callback)
     {
-        StartCoroutine(WaitUnscaled(seconds, false, callback));
+        StartCoroutine(Wait(seconds, false, callback));
     }
 
     private void OnApplicationPause(bool pause)

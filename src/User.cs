@@ -79,10 +79,10 @@ public class User : MonoBehaviour
 
     public string GetFormattedSecondsLeftForFreeTicket()
     {
-        int secondsLeft = theBehavior.secondsUntilNextFreePlayTicket * 1000;
-        System.TimeSpan time = System.TimeSpan.FromSeconds(secondsLeft / 1000f);
+        int timeLeftInMs = theBehavior.secondsUntilNextFreePlayTicket * 1000;
+        System.TimeSpan time = System.TimeSpan.FromSeconds(timeLeftInMs / 1000f);
 
-        if (secondsLeft < 3600000) {
+        if (timeLeftInMs < 3600000) {
             return System.String.Format("{0:D2}:{1:D2}", time.Minutes, time.Seconds);
         } else {
             return System.String.Format("{0:D2}:{1:D2}:{2:D2}", time.Hours, 
