@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Text;
 using DoozyUI;
@@ -1125,7 +1124,7 @@ public class BaseGame : MonoBehaviour
         }
     }
 
-    private void OnApplicationPause(Boolean pause)
+    private void OnApplicationPause(bool pause)
     {
         SaveGameState();
     }

@@ -106,8 +106,8 @@ public class InfoTextElement : MonoBehaviour {
             theIsClosing = true;
             InfoText.Hide(this);
 
-            iTween.ValueTo(gameObject, iTween.Hash("from", 1d,
-                                                   "to", 0,
+            iTween.ValueTo(gameObject, iTween.Hash("from", 1f,
+                                                   "to", 0f,
                                                    "time", .45f,
                                                    "ignoretimescale", true,
                                                    "easeType", iTween.EaseType.easeInCubic,

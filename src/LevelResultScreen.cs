@@ -118,9 +118,7 @@ public class LevelResultScreen : MonoBehaviour {
 
         if (infoText != null) {
             InfoText.ShowBelow(Extensions.Localized(infoText), coinModel.gameObject, true, 8f);
-            Singleton<Toolbox>.Shared.DelayedCallScaled(2f, new System.Action(() => {
-                EnableContinueButton();
-            }));
+            Singleton<Toolbox>.Shared.DelayedCallScaled(2f, EnableContinueButton);
         } else {
             EnableContinueButton();
         }

@@ -102,7 +102,7 @@ public class LevelSelect : MonoBehaviour
         {
             Transform item = detailsCoinContainer.Find(i.ToString());
             DetailCoin coin = item.transform.Find("button").GetComponent<DetailCoin>();
-            LevelRecord.DifficultyRecord difficultyRecord = theLevelRecordInfo.GetDifficultyRecord((Difficulty)System.Enum.ToObject(typeof(Difficulty), i));
+            LevelRecord.DifficultyRecord difficultyRecord = theLevelRecordInfo.GetDifficultyRecord((Difficulty)i);
 
             // Visuals
             if (!difficultyRecord.isFinished)
@@ -120,7 +120,7 @@ public class LevelSelect : MonoBehaviour
             coin.OnClickCallback = OnDetailCoinClick;
             coin.GetComponent<UIButton>().enabled = (int)highestDifficulty > 1;
         }
-        for (int i = ((int)highestDifficulty + 1); i <= 6; i++) 
+        for (int i = (int)highestDifficulty + 1; i <= (int)Difficulty.Six; i++) 
         {
             detailsCoinContainer.Find(i.ToString()).gameObject.SetActive(false);
         }
@@ -268,8 +268,7 @@ public class LevelSelect : MonoBehaviour
         
         if (selection.gameObject.activeSelf)
         {
-            int selectedDifficulty = (int)theSelectedDifficulty;
-            Vector3 t = detailsCoinContainer.Find(selectedDifficulty.ToString()).position;
+            Vector3 t = detailsCoinContainer.Find(((int)theSelectedDifficulty).ToString()).position;
             selection.position = new Vector3(t.x, selection.position.y, selection.position.z);
         }
     }
@@ -292,7 +291,7 @@ public class LevelSelect : MonoBehaviour
     
     Difficulty IntToDifficulty(int i)
     {
-        return (Difficulty)System.Enum.ToObject(typeof(Difficulty), i);
+        return (Difficulty)i;
     }
     
     void CheckTutorialFlow()

@@ -349,7 +349,7 @@ public class MainGame : BaseGame
 		if (Singleton<Toolbox>.Shared.ContentManager.Active.isFreeContent)
 		{
 			int highestLevel = Singleton<Toolbox>.Shared.ContentManager.Active.highestLevel;
-			switch ((levelProperties as LevelPropertiesMain).levelId)
+			switch (properties.levelId)
 			{
 				case 0: // First
 					if (highestLevel < 6) { theHintButton.SetActive(false); theTotalsButton.SetActive(false); }
@@ -412,7 +412,7 @@ public class MainGame : BaseGame
 
 		if (Singleton<Toolbox>.Shared.ContentManager.Active.isFreeContent)
 		{
-			var levelId = (levelProperties as LevelPropertiesMain).levelId;
+			var levelId = properties.levelId;
 
 			// Tutorial for second board
 			if (levelId == 9 && theBoardsFinished == 1 && !theHasFinishedLevel) {
@@ -487,10 +487,10 @@ public class MainGame : BaseGame
 
     protected override void SubmitResult()
     {
-        string date = (DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds.ToString();
+        string date = DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds.ToString();
         string content = Singleton<Toolbox>.Shared.ContentManager.Active.id;
         string level = properties.levelId.ToString();
-        string difficulty = (((int)properties.difficulty)).ToString();
+        string difficulty = ((int)properties.difficulty).ToString();
         string time = playTimeInMs.ToString();
         string moves = theMovesMade.ToString();
         string minMoves = properties.solutionSteps.ToString();

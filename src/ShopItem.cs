@@ -40,7 +40,7 @@ public class ShopItem : MonoBehaviour
             amount = theBuyableProduct.amount;
         }
 
-		var icon = Instantiate(iconPrefab, theView.Find("Icon")) as GameObject;
+		var icon = Instantiate(iconPrefab, theView.Find("Icon"));
 		var iconAmounts = icon.transform.FindChildren("Amount");
 		if (iconAmounts.Count > 0)
 		{

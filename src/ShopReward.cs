@@ -59,7 +59,7 @@ public class ShopReward : MonoBehaviour
 			
 			// Loads from Resources at "Shop/RewardIcons/<name>", so the prefab names must match
 			// the strings above.
-			var go = Instantiate(Resources.Load<GameObject>("Shop/RewardIcons/" + rewardIconName), container) as GameObject;
+			var go = Instantiate(Resources.Load<GameObject>("Shop/RewardIcons/" + rewardIconName), container);
 			var rewardIcon = go.transform;
 			
 			var labels = rewardIcon.FindChildren("Title");

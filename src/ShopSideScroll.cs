@@ -69,8 +69,7 @@ public class ShopSideScroll : MonoBehaviour
 	/// </summary>
 	private Vector2 GetMinMax (int page) 
 	{
-		var minmax = new Vector2(-page, -page + 1);
-		return minmax;
+		return new Vector2(-page, -page + 1);
 	}
 	
 	/// <summary>

@@ -12,8 +12,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
             {
                 instance = FindObjectOfType(typeof(T)) as T;
                 DontDestroyOnLoad(gameObject);
-                T sharedObj = Singleton<T>.Shared;
-                sharedObj.name = "(singleton) " + typeof(T);
+                instance.name = "(singleton) " + typeof(T);
             }
             else
             {

@@ -9,7 +9,7 @@ using TMPro;
  */
 public class TimeAttackGame : BaseGame
 {
-	public int timeLeft { get { return (properties.timeLimit - thePlayTimeInMs); } }
+	public int timeLeft { get { return properties.timeLimit - thePlayTimeInMs; } }
     public LevelPropertiesTimeAttack properties { get { return theLevelProperties as LevelPropertiesTimeAttack; } }
 
     protected override void Awake()

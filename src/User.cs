@@ -113,7 +113,7 @@ public class User : MonoBehaviour
                 thePlayTickets = JsonUtility.FromJson<Wallet>(saveData["playTickets"].Value);
             }
 
-            Singleton<Toolbox>.Shared.TempData.selectedDiff = (Difficulty)Enum.ToObject(typeof(Difficulty), saveData["lastDiff"].AsInt);
+            Singleton<Toolbox>.Shared.TempData.selectedDiff = (Difficulty)saveData["lastDiff"].AsInt;
             Singleton<Toolbox>.Shared.TempData.assistMode = saveData["assistMode"].AsBool;
             Singleton<Toolbox>.Shared.TempData.freeLevelPlayed = saveData["freeLevelPlayed"].AsBool;
         } else {
@@ -291,7 +291,7 @@ public class User : MonoBehaviour
         var level = BaseGame.LoadSavedGameState();
         if (!level.IsNull) {
             Singleton<Toolbox>.Shared.TempData.savedGameState = level;
-            Singleton<Toolbox>.Shared.TempData.selectedDiff = (Difficulty)Enum.ToObject(typeof(Difficulty), level["diff"].AsInt);
+            Singleton<Toolbox>.Shared.TempData.selectedDiff = (Difficulty)level["diff"].AsInt;
             Singleton<Toolbox>.Shared.TempData.selectedLevel = Singleton<Toolbox>.Shared.ContentManager.Active.GetLevelProperties(level["levelId"].AsInt);
             Singleton<Toolbox>.Shared.TempData.assistMode = level["assist"].AsBool;
             

@@ -177,7 +177,7 @@ public static class Util
     public static string GetContentIdFromDate(int monthOffsetFromNow = 0)
     {
         System.DateTime date = System.DateTime.Now.AddMonths(monthOffsetFromNow);
-        return date.Year.ToString("D4") + System.String.Empty + date.Month.ToString("D2");
+        return date.Year.ToString("D4") + date.Month.ToString("D2");
     }
 
     public static int GetDaysLeftInCurrentMonth()
