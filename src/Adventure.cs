@@ -197,14 +197,13 @@ public class Adventure : AdventurePath
 			{
 				//tickets before entering the premium content for the first time
 				Singleton<Toolbox>.Shared.User.behavior.OnEnteredPremiumContent();
-				// This branch runs only on the first entry into non-free content. The 10 here, in
-				// the text and in ticketsCount must stay equal.
+				// This branch runs only on the first entry into non-free content.
 				if(Singleton<Toolbox>.Shared.User.hasContentSubscription == false)
 				{
-					Singleton<Toolbox>.Shared.User.AddPlayTicket(10, withGUIUpdate: false); //user cannot purchase anything yet
-					ShopReward.ShowShopReward(PurchaseManager.ProductId.pluszle_ticket_pack_1, //magic number the ticket pack contains 10 tickets
-					                          "popup_shop_tickets_item".Localized(10.ToString()), //10 tickets
-					                          text: null, amount: 10, callback: () => {
+					Singleton<Toolbox>.Shared.User.AddPlayTicket(Settings.ExtraFreePlayTickets, withGUIUpdate: false); //user cannot purchase anything yet
+					ShopReward.ShowShopReward(PurchaseManager.ProductId.pluszle_ticket_pack_1, // shown with the ticket pack's icon
+					                          "popup_shop_tickets_item".Localized(Settings.ExtraFreePlayTickets.ToString()),
+					                          text: null, amount: Settings.ExtraFreePlayTickets, callback: () => {
 					                          	PlayMakerFSM.BroadcastEvent("PlayTicketsUpdate");
 					                          	PlayMakerFSM.BroadcastEvent("PlayTicketsAdded");
 					                          	GameObject pointTarget = GameObject.Find("AdventureScreen").transform.FindChildren("TicketsButton")[0].Find("Info Point").gameObject;

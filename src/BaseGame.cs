@@ -115,7 +115,7 @@ public class BaseGame : MonoBehaviour
         if (!saved.IsNull)
         {
             PlayerPrefs.DeleteKey("SAVED_GAME_STATE");
-            if (saved["v"].AsInt == 1)
+            if (saved["v"].AsInt == Settings.SavedGameStateVersion)
             {
                 return saved;
             }
@@ -636,7 +636,7 @@ public class BaseGame : MonoBehaviour
 
             //Make visual feedback for tap
             TapAtPosition(cell.transform.position);
-            Singleton<Toolbox>.Shared.Vibration.Vibrate(1);
+            Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.Light);
         }
     }
 
@@ -684,7 +684,7 @@ public class BaseGame : MonoBehaviour
         {
             for (var i = 0; i < 3; ++i)
             {
-                Singleton<Toolbox>.Shared.DelayedCallUnscaled(i * 0.2f, () => { Singleton<Toolbox>.Shared.Vibration.Vibrate(2); });
+                Singleton<Toolbox>.Shared.DelayedCallUnscaled(i * 0.2f, () => { Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.Medium); });
             }
         }
     }
@@ -730,7 +730,7 @@ public class BaseGame : MonoBehaviour
                 if (tapDidSolveLine)
                 {
                     Singleton<Toolbox>.Shared.Audio.Play("Solve");
-                    Singleton<Toolbox>.Shared.Vibration.Vibrate(1);
+                    Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.Light);
                 }
             }
             else if (IsBoardSolved())
@@ -1014,7 +1014,7 @@ public class BaseGame : MonoBehaviour
     /// <param name="into">JSON object into which to store the game state</param>
     protected virtual void StoreGameState(JSONNode into)
     {
-        into.Add("v", new JSONNumber(1)); // Save a version number in case we change the saved state format
+        into.Add("v", new JSONNumber(Settings.SavedGameStateVersion)); // Save a version number in case we change the saved state format
         into.Add("diff", new JSONNumber((int)Singleton<Toolbox>.Shared.TempData.selectedDiff));
         into.Add("assist", new JSONBool(Singleton<Toolbox>.Shared.TempData.assistMode));
         into.Add("time", new JSONNumber(thePlayTimeInMs));

@@ -207,7 +207,7 @@ public class MainGame : BaseGame
 				// Event and sound
 				Singleton<Toolbox>.Shared.Analytics.CustomEvent("feature_hint");
 				Singleton<Toolbox>.Shared.Audio.PlayRandom(TAP_SOUNDS);
-				Singleton<Toolbox>.Shared.Vibration.Vibrate(1);
+				Singleton<Toolbox>.Shared.Vibration.Vibrate(Vibration.Light);
 			}
 		}
 		else

@@ -98,7 +98,7 @@ public class SettingsPopup : MonoBehaviour
 		// took effect.
 		if (Toolbox.Shared.Vibration.IsEnabled)
 		{
-			Toolbox.Shared.Vibration.Vibrate(1);
+			Toolbox.Shared.Vibration.Vibrate(Vibration.Light);
 		}
 	}
 	

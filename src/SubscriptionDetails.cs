@@ -4,8 +4,7 @@ using UnityEngine;
 // The shop's second page: what a subscription gives and what it costs.
 public class SubscriptionDetails : MonoBehaviour
 {
-	// ProductId 2: the yearly subscription
-	private const PurchaseManager.ProductId YearlySubscription = (PurchaseManager.ProductId)2;
+	private const PurchaseManager.ProductId YearlySubscription = PurchaseManager.ProductId.pluszle_content_subscription_y_2;
 
 	public TextMeshProUGUI titleLabel;
 	public TextMeshProUGUI priceLabel;
