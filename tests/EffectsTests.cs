@@ -1,7 +1,7 @@
 using NUnit.Framework;
 using UnityEngine;
 
-// The effects (job 18): the map's searchlight, the loading screen, the hint frame and the tap effect.
+// The effects: the map's searchlight, the loading screen, the hint frame and the tap effect.
 public class EffectsTests
 {
     [Test]

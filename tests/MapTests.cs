@@ -4,7 +4,7 @@ using SimpleJSON;
 using UnityEngine;
 using Record = LevelRecord.DifficultyRecord;
 
-// The map, the worlds and the level-select popup (jobs 2, 3 and 4), and the rules they rest on.
+// The map, the worlds and the level-select popup, and the rules they rest on.
 public class MapTests
 {
 	static Toolbox Shared { get { return Singleton<Toolbox>.Shared; } }

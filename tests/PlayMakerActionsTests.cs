@@ -4,7 +4,7 @@ using HutongGames.PlayMaker.Actions;
 using NUnit.Framework;
 using UnityEngine;
 
-// Job 17: the PlayMaker actions under src/HutongGames, each run in an FSM state.
+// The PlayMaker actions under src/HutongGames, each run in an FSM state.
 public class PlayMakerActionsTests
 {
     GameObject theOwner;
