@@ -28,7 +28,7 @@ public class Content
 		foreach (JSONNode level in data["levels"].Children)
 		{
 			var boards = new Dictionary<Difficulty, JSONNode>();
-			for (int i = 0; i <= 6; i++)
+			for (int i = 0; i <= (int)Difficulty.Six; i++)
 			{
 				if (!level[i.ToString()].IsNull) boards[(Difficulty)i] = level[i.ToString()];
 			}
